@@ -1,0 +1,9 @@
+using UnityEngine;
+namespace DentedPixel {
+	/// <summary>
+	/// Has no members and holds no state.
+	/// </summary>
+	public class LeanDummy {
+      
+	}
+}
