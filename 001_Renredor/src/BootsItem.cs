@@ -4,6 +4,8 @@ using LiteNetLib.Utils;
 [CreateAssetMenu(fileName = "New BootItem", menuName = "Items/Set/BootItem")]
 public class BootsItem : EquipmentItem
 {
+    public new const EquipmentSlot DefaultEquipmentSlot = EquipmentSlot.Feet;
+
     [Header("Information Boots Item")]
     public int Speed;
 

@@ -5,6 +5,8 @@ using UnityEngine;
 [CreateAssetMenu(fileName = "New ContainerItem", menuName = "Items/Set/ContainerItem")]
 public class ContainerItem : EquipmentItem
 {
+    public new const EquipmentSlot DefaultEquipmentSlot = EquipmentSlot.Backpack;
+
     [Header("Information Container Item")]
     public int SlotQuantity;
     public Item[] Items;

@@ -384,7 +384,7 @@ public class ContainerManagerUI : MonoBehaviour
 
         // Only left clicks open the menu or finish a move; other interaction types are ignored
         // here.
-        if (interactionType != InteractionType.LeftClick)
+        if (interactionType != InteractionType.Click)
             return;
 
         // The slot event can fire before this frame's Update, so the selection is refreshed here

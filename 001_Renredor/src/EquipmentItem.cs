@@ -6,6 +6,8 @@ public class EquipmentItem : Item
 {
     [Header("Equipment Item Information")]
     public EquipmentSlot EquipmentSlot;
+    /// <summary>The slot taken when the server's item says none: armour, the plain equipment.</summary>
+    public const EquipmentSlot DefaultEquipmentSlot = EquipmentSlot.Chest;
     public int ArmorModifier;
     public int DamageModifier;
 

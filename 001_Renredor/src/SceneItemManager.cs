@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Renredor.Client;
+using Renredor.Client.PacketHandlers;
 using LiteNetLib;
 using Networkshared.Packets.ClientServer;
 using Networkshared.Packets.ServerClient;
@@ -33,12 +34,12 @@ public class SceneItemManager : MonoBehaviour
     {
         // Handlers are attached before the request is sent, so the reply always finds
         // RefreshSceneItem subscribed.
-        PacketHandlers.OnSceneItemStatusHandler.OnSceneItemStatus += RefreshSceneItem;
-        PacketHandlers.OnItemPickUpHandler.OnItemPickUp += RefreshItemPickUp;
+        OnSceneItemStatusHandler.OnSceneItemStatus += RefreshSceneItem;
+        OnItemPickUpHandler.OnItemPickUp += RefreshItemPickUp;
 
         RequestSceneItemStatus();
 
-        PacketHandlers.OnDeleteSceneEntityHandler.OnDeleteSceneEntity += RefreshDeleteSceneCreature;
+        OnDeleteSceneEntityHandler.OnDeleteSceneEntity += RefreshDeleteSceneCreature;
     }
 
     private void RefreshSceneItem(Net_OnSceneItemStatus message)
@@ -503,9 +504,9 @@ public class SceneItemManager : MonoBehaviour
     /// </summary>
     void OnDestroy()
     {
-        PacketHandlers.OnSceneItemStatusHandler.OnSceneItemStatus -= RefreshSceneItem;
-        PacketHandlers.OnItemPickUpHandler.OnItemPickUp -= RefreshItemPickUp;
-        PacketHandlers.OnDeleteSceneEntityHandler.OnDeleteSceneEntity -= RefreshDeleteSceneCreature;
+        OnSceneItemStatusHandler.OnSceneItemStatus -= RefreshSceneItem;
+        OnItemPickUpHandler.OnItemPickUp -= RefreshItemPickUp;
+        OnDeleteSceneEntityHandler.OnDeleteSceneEntity -= RefreshDeleteSceneCreature;
     }
 
     private void RefreshItemPickUp(Net_OnItemPickUp sceneItem)

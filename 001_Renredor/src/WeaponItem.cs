@@ -5,6 +5,8 @@ using LiteNetLib.Utils;
 [CreateAssetMenu(fileName = "New ItemWeapon", menuName = "Items/Weapon")]
 public class WeaponItem : EquipmentItem
 {
+    public new const EquipmentSlot DefaultEquipmentSlot = EquipmentSlot.Weapon;
+
     [Header("Weapon Item Information")]
     public int Damage;
     public WeaponType WeaponType;
