@@ -34,6 +34,9 @@ namespace Renredor.Example
             foreach (Type shown in new[] { typeof(PlayerId), typeof(NpcId), typeof(ItemId), typeof(CreatureId) })
                 if (!HostConsole.Positioned.Contains(shown)) HostConsole.Positioned.Add(shown);
             Host.RegisterScene("00_Login", LoginScene.Build);
+            Host.RegisterScene("01_Characters", CharactersScene.Build);
+            Host.RegisterScene("01_CreateCharacter", CreateCharacterScene.Build);
+            Host.RegisterScene("01_Main", MainScene.Build);
         }
     }
 }

@@ -19,8 +19,12 @@ namespace Renredor.Servidor
         public readonly Settings Settings;
         /// <summary>What each connected peer has told the server, by peer id.</summary>
         public readonly Dictionary<int, Session> Sessions = new Dictionary<int, Session>();
+        /// <summary>Every character of every account, in memory.</summary>
+        public readonly List<CharacterRecord> Characters = new List<CharacterRecord>();
         /// <summary>Raised on the server's thread each poll with the seconds since the last one.</summary>
         public event Action<float> Ticked;
+        /// <summary>A session's chosen character has come into the world (its client is in 01_Main).</summary>
+        public event Action<Session> Entered;
         public event Action<Session> Left;
 
         private readonly Dictionary<PacketType, Type> _packets = new Dictionary<PacketType, Type>();
@@ -38,6 +42,9 @@ namespace Renredor.Servidor
             foreach (Type type in typeof(INetPacket).Assembly.GetTypes())
                 if (typeof(INetPacket).IsAssignableFrom(type) && !type.IsInterface && !type.IsAbstract)
                     _packets[((INetPacket)Activator.CreateInstance(type)).Type] = type;
+            foreach (AccountSettings account in settings.Accounts)
+                foreach (CharacterSettings c in account.Characters)
+                    Characters.Add(new CharacterRecord { Id = "C" + (Characters.Count + 1), AccountId = account.Id, Name = c.Name, Gender = c.Gender });
             foreach (Type type in typeof(GameServer).Assembly.GetTypes())
                 if (type.GetCustomAttribute<HandlerRegisterAttribute>() is { } register)
                     _handlers[register.PacketType] = (IPacketHandler)Activator.CreateInstance(type, this);
@@ -81,6 +88,22 @@ namespace Renredor.Servidor
             _net.Stop();
         }
 
+        /// <summary>Once per character and connection: the parts of the world greet it.</summary>
+        public void Enter(Session session)
+        {
+            if (session.InWorld || session.Character == null) return;
+            session.InWorld = true;
+            Console.WriteLine($"[server] {session.Character.Name} ({session.Character.Id}) entered the world");
+            Entered?.Invoke(session);
+        }
+
+        public T Part<T>() where T : class, IPacketHandler
+        {
+            foreach (IPacketHandler handler in _handlers.Values)
+                if (handler is T part) return part;
+            return null;
+        }
+
         /// <summary>Takes what arrived and lets time-driven parts move.</summary>
         public void Poll()
         {
@@ -94,9 +117,12 @@ namespace Renredor.Servidor
         public void Send(int peerId, INetPacket packet, DeliveryMethod method = DeliveryMethod.ReliableOrdered)
         {
             if (!Sessions.TryGetValue(peerId, out Session session)) return;
-            _writer.Reset();
-            packet.Serialize(_writer);
-            session.Peer.Send(_writer, method);
+            lock (_writer)
+            {
+                _writer.Reset();
+                packet.Serialize(_writer);
+                session.Peer.Send(_writer, method);
+            }
         }
 
         /// <summary>To every peer that plays a character in the world, but one.</summary>
@@ -137,7 +163,8 @@ namespace Renredor.Servidor
         public int PeerId;
         public NetPeer Peer;
         public string AccountId;
-        public string CharacterId;
+        /// <summary>The character chosen to play, once the server has accepted it.</summary>
+        public CharacterRecord Character;
         public bool InWorld;
     }
 }

@@ -443,6 +443,9 @@ namespace UnityEngine
             _toDestroy.Clear();
             _routines.Clear();
             _behaviours.Clear();
+            // A load that will never happen counts as over, so nothing waits on it.
+            if (_pendingOperation != null) _pendingOperation.isDone = true;
+            _pendingOperation = null;
             _pendingScene = null;
             _active = new SceneData("");
             QuitRequested = false;

@@ -19,7 +19,7 @@ namespace Renredor.Servidor.Handlers
         public void Handle(INetPacket iNetPacket, int connectionId)
         {
             var request = (Net_AuthRequest)iNetPacket;
-            Account account = _server.Settings.Accounts.FirstOrDefault(a => string.Equals(a.Email, request.Username?.Trim(), StringComparison.OrdinalIgnoreCase));
+            AccountSettings account = _server.Settings.Accounts.FirstOrDefault(a => string.Equals(a.Email, request.Username?.Trim(), StringComparison.OrdinalIgnoreCase));
             string refusal = account == null ? "No account has that e-mail address."
                 : account.Password != request.Password ? "The password is not right for that account." : null;
             if (refusal != null)
