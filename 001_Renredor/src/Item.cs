@@ -40,14 +40,15 @@ public class Item : ScriptableObject
 
     /// <summary>
     /// The write order here must match Deserialize field for field. Subclasses append their own
-    /// fields after calling the base.
+    /// fields after calling the base. The icon travels as its name, the Resources path Deserialize
+    /// loads (empty when there is none).
     /// </summary>
     public virtual void Serialize(NetDataWriter writer)
     {
         writer.Put(ID);
         writer.Put(ItemCode);
         writer.Put(Name);
-        writer.Put(Icon);
+        writer.Put(Icon != null ? Icon.name : "");
         writer.Put(Description);
         writer.Put(Consumable);
         writer.Put(Acumulable);

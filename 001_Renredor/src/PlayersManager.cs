@@ -111,7 +111,12 @@ public class PlayersManager : MonoBehaviour
         Character character = player.GetComponent<Character>();
         _players[characterId] = character;
         if (_names.TryGetValue(characterId, out string characterName)) character.CharacterName.SetName(characterName);
-        if (!IsLocal(characterId)) return;
+        if (!IsLocal(characterId))
+        {
+            // The vision box is the local player's: another player's would hide the local one's bars.
+            player.transform.Find("VisionTrigger")?.gameObject.SetActive(false);
+            return;
+        }
 
         LocalPlayer = character;
         // Found, not through Singleton.Instance, which would make an empty manager when the

@@ -40,7 +40,8 @@ public class WeaponItem : EquipmentItem
         // WeaponType travels by name. Enum.Parse throws on a name this build does not define, so
         // both ends need the same enum member names.
         writer.Put(WeaponType.ToString());
-        writer.Put(ProjectilePrefab);
+        // The projectile travels as its name, the Resources path Deserialize loads (empty when none).
+        writer.Put(ProjectilePrefab != null ? ProjectilePrefab.name : "");
         writer.Put(ManaRequired);
         writer.Put(Range);
     }

@@ -9,5 +9,8 @@ namespace Renredor.Servidor
         public string Name;
         public string Gender;
         public byte SkinColor, HairColor, HairColor2, EyeColor;
+        /// <summary>Where the character stands in the world (cells are one unit); set when it first enters.</summary>
+        public float X, Y, Z;
+        public bool Placed;
     }
 }

@@ -199,7 +199,12 @@ namespace UnityEngine
             }
         }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyTo(_block ??= new MaterialPropertyBlock());
+        /// <summary>Null clears the renderer's block, as in Unity.</summary>
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            if (properties == null) _block = null;
+            else properties.CopyTo(_block ??= new MaterialPropertyBlock());
+        }
         public void GetPropertyBlock(MaterialPropertyBlock properties) => _block?.CopyTo(properties);
     }
 

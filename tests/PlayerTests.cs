@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using LiteNetLib;
+using LiteNetLib.Utils;
+using NetworkShared;
+using NetworkShared.Packets.ServerClient;
+using Networkshared.Packets.ClientServer;
+using Networkshared.Packets.ServerClient;
+using Renredor.Servidor;
+using Renredor.Servidor.Handlers;
+using UnityEngine;
+using Xunit;
+
+public class PlayerTests
+{
+    /// <summary>Logs the example's client in, picks the character and waits for it standing on the built island.</summary>
+    internal static Character EnterWorld(Play play, string characterId)
+    {
+        play.Login();
+        Assert.True(play.Until(() => play.Scene == "01_Characters"));
+        NetworkClient.Instance.SendServer(new Net_CharacterSelectionRequest { CharacterId = characterId }, DeliveryMethod.ReliableOrdered);
+        Assert.True(play.Until(() => PlayersManager.Instance?.LocalPlayer != null && MundoDelServidor.Listo, 60f));
+        play.Do("wait 0.5");
+        return PlayersManager.Instance.LocalPlayer;
+    }
+
+    private static CharacterRecord Record(Play play, string id) => play.Server.Characters.First(c => c.Id == id);
+
+    [Fact]
+    public void Entering_the_world_shows_the_player_standing_on_the_island_with_the_camera_following_it()
+    {
+        using var play = new Play();
+        Character me = EnterWorld(play, "C1");
+        CharacterRecord c = Record(play, "C1");
+        Vector3 p = me.transform.position;
+        Assert.Equal(c.Y - MovementHandler.OverTheGround, play.Server.Part<MapHandler>().GroundTop((int)Math.Floor(c.X), (int)Math.Floor(c.Z)));
+        Assert.True(Vector3.Distance(new Vector3(c.X, c.Y, c.Z), p) < 0.01f);
+        Assert.Contains("[PlayerId at (" + F(c.X) + ", " + F(c.Y) + ", " + F(c.Z) + ")]", play.Show());
+        Assert.Contains("\"Aldara\"", play.Show());
+        play.Do("wait 1");
+        Assert.True(Vector3.Distance(p, me.transform.position) < 0.01f, "the player stands still on the ground");
+        Assert.Equal(me.transform.position + new Vector3(0f, 8f, -7f), Camera.main.transform.position);
+    }
+
+    [Fact]
+    public void Holding_an_axis_walks_the_player_facing_its_way_and_the_server_hears_it()
+    {
+        using var play = new Play();
+        Character me = EnterWorld(play, "C1");
+        using var watcher = RawPlayer.Enter(play, "bruno@renredor.test", "bruno-12345", "C3");
+        Vector3 start = me.transform.position;
+        play.Do("axis Horizontal 1");
+        play.Do("wait 1");
+        play.Do("axis Horizontal 0");
+        play.Do("wait 0.5");
+        Vector3 walked = me.transform.position - start;
+        Assert.InRange(walked.x, 1.5f, 2.5f);
+        Assert.InRange(Mathf.Abs(walked.z), 0f, 0.01f);
+        Assert.InRange(me.transform.eulerAngles.y, 89.9f, 90.1f);
+        Assert.True(play.Until(() => watcher.Got<Net_OnAnimation>(a => a.Id == "C1" && a.AnimationType == "Idle"), 3f));
+        Assert.True(watcher.Got<Net_OnAnimation>(a => a.Id == "C1" && a.AnimationType == "Walking"));
+        Assert.True(watcher.Got<Net_OnRotation>(r => r.PlayerId == "C1" && Mathf.Abs(r.Rotation.Y - 90f) < 0.1f));
+        Assert.True(watcher.Got<Net_OnMovement>(m => m.PlayerId == "C1" && m.Position.X > start.x + 1.4f));
+        Assert.Equal(me.transform.position.x, Record(play, "C1").X, 0.05f);
+    }
+
+    [Fact]
+    public void Walking_off_the_island_limits_is_corrected_by_the_server()
+    {
+        using var play = new Play();
+        Character me = EnterWorld(play, "C1");
+        int edge = play.Server.Part<MapHandler>().Limits[3] + 1;
+        me.transform.position = new Vector3(edge - 0.5f, me.transform.position.y, me.transform.position.z);
+        play.Do("axis Horizontal 1");
+        Assert.True(play.Until(() => play.Logged("El servidor ha corregido la posición del jugador"), 5f));
+        play.Do("axis Horizontal 0");
+        play.Do("wait 1.5");
+        Assert.True(me.transform.position.x <= edge, "the player stays on the island");
+        Assert.True(Record(play, "C1").X <= edge);
+    }
+
+    [Fact]
+    public void A_second_player_sees_the_first_appear_glide_and_disappear_when_it_logs_out()
+    {
+        using var play = new Play();
+        Character me = EnterWorld(play, "C1");
+        using var other = RawPlayer.Enter(play, "bruno@renredor.test", "bruno-12345", "C3");
+        Assert.True(play.Until(() => GameObject.Find("Player C3") != null));
+        Transform them = GameObject.Find("Player C3").transform;
+        Assert.True(PlayersManager.Instance.TryGetPlayerNameAndDistance("C3", out string name, out float distance));
+        Assert.Equal("Corvin", name);
+        Assert.Equal(Vector3.Distance(me.transform.position, them.position), distance);
+
+        Vector3 from = them.position, to = from + new Vector3(1f, 0f, 0f);
+        other.Move(to);
+        var seen = new List<float>();
+        Assert.True(play.Until(() => { seen.Add(them.position.x); return them.position == to; }, 2f));
+        Assert.Contains(seen, x => x > from.x + 0.05f && x < to.x - 0.05f);
+
+        // Inside the local player's vision box its bars are hidden, and shown again once it leaves.
+        Canvas bars = them.GetComponentInChildren<Canvas>();
+        Assert.True(bars.enabled);
+        other.Move(me.transform.position + new Vector3(1.5f, 0f, 0f));
+        Assert.True(play.Until(() => !bars.enabled, 2f));
+        Assert.DoesNotContain("\"Corvin\"", play.Show());
+        other.Move(to);
+        Assert.True(play.Until(() => bars.enabled, 2f));
+        Assert.Contains("\"Corvin\"", play.Show());
+
+        other.Dispose();
+        Assert.True(play.Until(() => GameObject.Find("Player C3") == null, 5f));
+        Assert.False(PlayersManager.Instance.TryGetPlayerNameAndDistance("C3", out _, out _));
+    }
+
+    [Fact]
+    public void The_logout_button_disconnects_and_shows_the_login_screen()
+    {
+        using var play = new Play();
+        EnterWorld(play, "C1");
+        play.Do("click Logout - Button");
+        Assert.True(play.Until(() => play.Scene == "00_Login"));
+        Assert.Contains("Login - Button", play.Show());
+        Assert.False(NetworkClient.Instance.IsConnected);
+        Assert.True(play.Until(() => play.Server.Sessions.Count == 0, 5f));
+    }
+
+    [Fact]
+    public void The_cut_over_the_player_follows_its_vision_box()
+    {
+        using var play = new Play();
+        Character me = EnterWorld(play, "C1");
+        MapHandler map = play.Server.Part<MapHandler>();
+        BoxCollider box = me.transform.Find("VisionTrigger").GetComponent<BoxCollider>();
+        Vector3 home = me.transform.position;
+        Assert.False(SolidIn(map, box.bounds));
+        Assert.Empty(Cuts());
+
+        // A spot near a slope, where the vision box takes in some of the island.
+        Vector3 offset = box.bounds.center - home;
+        Vector3 slope = Enumerable.Range(1, 400).Select(i => home + new Vector3(i % 20 - 10, 0f, i / 20 - 10))
+            .Select(s => map.GroundTop((int)Math.Floor(s.x), (int)Math.Floor(s.z)) is float top ? new Vector3(s.x, top + MovementHandler.OverTheGround, s.z) : (Vector3?)null)
+            .First(s => s.HasValue && SolidIn(map, new Bounds(s.Value + offset, box.bounds.size))).Value;
+        me.transform.position = slope;
+        Assert.True(play.Until(() => Cuts().Count > 0, 5f));
+        Assert.True(SolidIn(map, box.bounds));
+
+        me.transform.position = home;
+        Assert.True(play.Until(() => Cuts().Count == 0, 5f));
+    }
+
+    private static bool SolidIn(MapHandler map, Bounds b)
+    {
+        for (int x = (int)Math.Floor(b.min.x); x < Math.Ceiling(b.max.x); x++)
+            for (int y = (int)Math.Floor(b.min.y); y < Math.Ceiling(b.max.y); y++)
+                for (int z = (int)Math.Floor(b.min.z); z < Math.Ceiling(b.max.z); z++)
+                    if (map.CellType(x, y, z) == 1) return true;
+        return false;
+    }
+
+    private static List<Transform> Cuts() => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Dibujo cortado").ToList();
+
+    private static string F(float f) => f.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+}
+
+/// <summary>
+/// Another player's client, plain: a LiteNetLib peer that logs in, picks a character, asks for the
+/// map as the client does on entering 01_Main, sends movements, and keeps what the server sends.
+/// </summary>
+internal sealed class RawPlayer : IDisposable
+{
+    private readonly NetManager _net;
+    private readonly NetPeer _peer;
+    private readonly List<INetPacket> _got = new List<INetPacket>();
+    private readonly Thread _poll;
+    private readonly string _id;
+    private volatile bool _stop;
+
+    private RawPlayer(int port, string key, string characterId)
+    {
+        _id = characterId;
+        var packets = new Dictionary<PacketType, Type>();
+        foreach (Type t in typeof(INetPacket).Assembly.GetTypes().Where(t => typeof(INetPacket).IsAssignableFrom(t) && t.Name.StartsWith("Net_On")))
+            packets[((INetPacket)Activator.CreateInstance(t)).Type] = t;
+        var listener = new EventBasedNetListener();
+        listener.NetworkReceiveEvent += (peer, reader, channel, method) =>
+        {
+            if (packets.TryGetValue((PacketType)reader.GetByte(), out Type type))
+            {
+                var packet = (INetPacket)Activator.CreateInstance(type);
+                packet.Deserialize(reader);
+                lock (_got) _got.Add(packet);
+            }
+            reader.Recycle();
+        };
+        _net = new NetManager(listener);
+        _net.Start();
+        _peer = _net.Connect("localhost", port, key);
+        _poll = new Thread(() => { while (!_stop) { _net.PollEvents(); Thread.Sleep(5); } }) { IsBackground = true };
+        _poll.Start();
+    }
+
+    public static RawPlayer Enter(Play play, string email, string password, string characterId)
+    {
+        var raw = new RawPlayer(play.Server.Settings.Port, play.Server.Settings.Key, characterId);
+        Assert.True(play.Until(() => raw._peer.ConnectionState == ConnectionState.Connected, 5f));
+        raw.Send(new Net_AuthRequest { Username = email, Password = password });
+        Assert.True(play.Until(() => raw.Got<Net_OnAuth>(_ => true), 5f));
+        raw.Send(new Net_CharacterSelectionRequest { CharacterId = characterId });
+        Assert.True(play.Until(() => raw.Got<Net_OnCharacterSelection>(s => s.Success), 5f));
+        raw.Send(new Net_MapRequest());
+        Assert.True(play.Until(() => raw.Got<Net_OnMovement>(m => m.PlayerId == characterId), 10f));
+        return raw;
+    }
+
+    public bool Got<T>(Func<T, bool> match) where T : INetPacket
+    {
+        lock (_got) return _got.OfType<T>().Any(match);
+    }
+
+    public void Move(Vector3 to) =>
+        Send(new Net_MovementRequest { Id = _id, EntityType = EntityType.Character, Position = new Position(to.x, to.y, to.z) }, DeliveryMethod.Sequenced);
+
+    private void Send(INetPacket packet, DeliveryMethod method = DeliveryMethod.ReliableOrdered)
+    {
+        var writer = new NetDataWriter();
+        packet.Serialize(writer);
+        _peer.Send(writer, method);
+    }
+
+    public void Dispose()
+    {
+        if (_stop) return;
+        _stop = true;
+        _poll.Join();
+        _net.Stop();
+    }
+}
