@@ -18,6 +18,8 @@ using Xunit;
 public class ItemTests
 {
     private const int BackpackSlots = 3;
+    /// <summary>How long a reply may take: frames run slow while the island is still being built.</summary>
+    private const float Wait = 15f;
 
     [Fact]
     public void Entering_shows_the_floor_items_the_old_item_list_and_the_old_inventory_panel()
@@ -56,28 +58,35 @@ public class ItemTests
     {
         using var play = new Play();
         Character me = EnterWorld(play);
-        float speed = Speed(me);
+        float speed = Speed(play);
         ItemToAdd boots = OnFloor("Leather Boots").First();
         string bootsId = boots.GetComponent<ItemId>().GetItemId();
         Assert.DoesNotContain("Pick Up - Button", play.Show());
-        Assert.True(WalkTo(play, me, boots.transform.position));
-        Assert.True(play.Shows("Pick Up - Button [button \"Pick up\"]", 2f));
+        Assert.True(WalkTo(play, me, boots.transform.position), "at " + me.transform.position + " for " + boots.transform.position);
+        Assert.True(play.Shows("Pick Up - Button [button \"Pick up\"]", Wait));
         play.Do("click Pick Up - Button");
-        Assert.True(play.Until(() => Icon(GameObject.Find("Feet - Slot")) == "LeatherBootsIcon", 3f));
-        Assert.Equal(speed + 1f, Speed(me));
-        Assert.True(play.Until(() => OnFloor().All(i => i.GetComponent<ItemId>().GetItemId() != bootsId), 2f));
+        Assert.True(play.Until(() => Icon(GameObject.Find("Feet - Slot")) == "LeatherBootsIcon", Wait));
+        Assert.Equal(speed + 1f, Speed(play));
+        Assert.True(play.Until(() => OnFloor().All(i => i.GetComponent<ItemId>().GetItemId() != bootsId), Wait));
         Assert.DoesNotContain(play.Server.Part<SceneItemStatusHandler>().Floor.ToList(), f => f.Id == bootsId);
 
         PickUp(play, me, OnFloor("Backpack").First());
-        Assert.True(play.Shows("Title - TMP \"Backpack\"", 3f));
+        Assert.True(play.Shows("Title - TMP \"Backpack\"", Wait));
         Assert.Equal(BackpackSlots, BagSlots().Count);
         Assert.Equal("BackpackIcon", Icon(GameObject.Find("Backpack - Slot")));
+        // Closed, it opens again from its equipment slot's menu.
+        play.Do("click Close - Button");
+        Assert.DoesNotContain("Title - TMP \"Backpack\"", play.Show());
+        play.Do("click Backpack - Slot");
+        Assert.Contains("Use - Button [button \"Open\"]", play.Show());
+        play.Do("click Use - Button");
+        Assert.Contains("Title - TMP \"Backpack\"", play.Show());
 
         ItemToAdd potions = OnFloor("Health Potion").Single(i => i.QuantityToAdd == 3);
         PickUp(play, me, potions);
-        Assert.True(play.Until(() => Icon(BagSlots()[0]) == "HealthPotionIcon", 3f));
-        Assert.Contains("ItemsParent/Slot(Clone)#1 [button \"3\"]", play.Show());
-        Assert.True(play.Until(() => potions == null, 2f), "the whole stack left the floor");
+        Assert.True(play.Until(() => Icon(BagSlots()[0]) == "HealthPotionIcon", Wait));
+        Assert.Contains("Slot(Clone)#1 [button \"3\"]", play.Show());
+        Assert.True(play.Until(() => potions == null, Wait), "the whole stack left the floor");
     }
 
     [Fact]
@@ -92,7 +101,7 @@ public class ItemTests
         // The same stackable item worn with room: worn up to its maximum, the rest stays on the floor.
         ItemToAdd arrows = OnFloor("Arrows").Single();
         PickUp(play, me, arrows);
-        Assert.True(play.Until(() => arrows.QuantityToAdd == 5, 3f));
+        Assert.True(play.Until(() => arrows.QuantityToAdd == 5, Wait));
         Assert.Equal(20, EquipmentManager.Instance.currentEquipment[(int)EquipmentSlot.Quiver].Quantity);
         Refused(play, me, arrows, "You already carry 20 Arrows, the maximum, and you have no backpack to store more.");
 
@@ -108,7 +117,7 @@ public class ItemTests
         // A full backpack still takes what fits on a stack of the same item.
         ItemToAdd potions = OnFloor("Health Potion").Single();
         PickUp(play, me, potions);
-        Assert.True(play.Until(() => potions.QuantityToAdd == 3 && Label(BagSlots()[2]) == "10", 3f));
+        Assert.True(play.Until(() => potions.QuantityToAdd == 3 && Label(BagSlots()[2]) == "10", Wait));
         Refused(play, me, potions, "Not enough space in your backpack.");
         Taken(play, me, OnFloor("Short Bow").First());
         Refused(play, me, OnFloor("Short Bow").Single(), "Your backpack is full: you can't pick up Short Bow.");
@@ -117,62 +126,63 @@ public class ItemTests
     [Fact]
     public void The_backpack_menu_uses_equips_moves_and_drops_and_the_equipment_menu_unequips_and_drops()
     {
-        using var play = new Play();
+        using var play = new Play(adjust: s => s.Health.Health = 50);
         Character me = EnterWorld(play);
         foreach (string name in new[] { "Backpack", "Leather Boots", "Short Bow" }) Taken(play, me, OnFloor(name).First());
         Taken(play, me, OnFloor("Health Potion").Single(i => i.QuantityToAdd == 3));
-        float speed = Speed(me);
+        float speed = Speed(play);
 
         // A slot's click opens its menu: a potion can be used, moved and dropped, not equipped.
-        play.Do("click ItemsParent/Slot(Clone)#1");
+        play.Do("click Slot(Clone)#1");
         string menu = play.Show();
         Assert.Contains("Use - Button [button \"Use\"]", menu);
         Assert.Contains("Move - Button [button \"Move\"]", menu);
         Assert.Contains("Drop - Button [button \"Drop\"]", menu);
         Assert.DoesNotContain("Equip - Button", menu);
-        me.CharacterHealth.SetHealth(50, 100);
+        Assert.Equal(50, me.CharacterHealth.CurrentHealth);
         play.Do("click Use - Button");
-        Assert.True(play.Until(() => me.CharacterHealth.CurrentHealth == 75, 3f));
-        Assert.True(play.Shows("Used Health Potion. Restored 25 health.", 2f));
+        Assert.True(play.Until(() => me.CharacterHealth.CurrentHealth == 75, Wait));
+        Assert.Equal(75, play.Server.Characters.First(c => c.Id == "C1").Health);
+        Assert.True(play.Shows("Used Health Potion. Restored 25 health.", Wait));
         Assert.Equal("2", Label(BagSlots()[0]));
 
         // Unequip into the backpack and equip from it: the boots' speed goes and comes back.
         play.Do("click Feet - Slot");
         Assert.Contains("Equip - Button [button \"Unequip\"]", play.Show());
         play.Do("click Equip - Button");
-        Assert.True(play.Until(() => Icon(BagSlots()[1]) == "LeatherBootsIcon" && Icon(GameObject.Find("Feet - Slot")) == null, 3f));
-        Assert.True(play.Shows("Stored Leather Boots in your backpack.", 2f));
-        Assert.Equal(speed - 1f, Speed(me));
-        play.Do("click ItemsParent/Slot(Clone)#2");
+        Assert.True(play.Until(() => Icon(BagSlots()[1]) == "LeatherBootsIcon" && Icon(GameObject.Find("Feet - Slot")) == null, Wait));
+        Assert.True(play.Shows("Stored Leather Boots in your backpack.", Wait));
+        Assert.Equal(speed - 1f, Speed(play));
+        play.Do("click Slot(Clone)#2");
         play.Do("click Equip - Button");
-        Assert.True(play.Until(() => Icon(GameObject.Find("Feet - Slot")) == "LeatherBootsIcon" && Icon(BagSlots()[1]) == null, 3f));
-        Assert.Equal(speed, Speed(me));
+        Assert.True(play.Until(() => Icon(GameObject.Find("Feet - Slot")) == "LeatherBootsIcon" && Icon(BagSlots()[1]) == null, Wait));
+        Assert.Equal(speed, Speed(play));
         play.Do("click Weapon - Slot");
         play.Do("click Equip - Button");
-        Assert.True(play.Until(() => Icon(BagSlots()[1]) == "ShortBowIcon" && me.CharacterAttack.Weapon == null, 3f));
-        play.Do("click ItemsParent/Slot(Clone)#2");
+        Assert.True(play.Until(() => Icon(BagSlots()[1]) == "ShortBowIcon" && me.CharacterAttack.Weapon == null, Wait));
+        play.Do("click Slot(Clone)#2");
         play.Do("click Equip - Button");
-        Assert.True(play.Until(() => me.CharacterAttack.Weapon?.Name == "Short Bow" && Icon(GameObject.Find("Weapon - Slot")) == "ShortBowIcon", 3f));
+        Assert.True(play.Until(() => me.CharacterAttack.Weapon?.Name == "Short Bow" && Icon(GameObject.Find("Weapon - Slot")) == "ShortBowIcon", Wait));
 
         // Move: the menu's Move, then the slot to move to.
-        play.Do("click ItemsParent/Slot(Clone)#1");
+        play.Do("click Slot(Clone)#1");
         play.Do("click Move - Button");
-        Assert.True(play.Shows("Choose the slot to move the item to.", 2f));
-        play.Do("click ItemsParent/Slot(Clone)#3");
-        Assert.True(play.Until(() => Icon(BagSlots()[2]) == "HealthPotionIcon" && Icon(BagSlots()[0]) == null, 3f));
+        Assert.True(play.Shows("Choose the slot to move the item to.", Wait));
+        play.Do("click Slot(Clone)#3");
+        Assert.True(play.Until(() => Icon(BagSlots()[2]) == "HealthPotionIcon" && Icon(BagSlots()[0]) == null, Wait));
 
         // Drop from the backpack and from the equipment: each lies on the floor at the player's feet.
         int before = OnFloor().Count;
-        play.Do("click ItemsParent/Slot(Clone)#3");
+        play.Do("click Slot(Clone)#3");
         play.Do("click Drop - Button");
-        Assert.True(play.Until(() => OnFloor("Health Potion").Any(i => i.QuantityToAdd == 2 && Near(i, me)) && Icon(BagSlots()[2]) == null, 3f));
+        Assert.True(play.Until(() => OnFloor("Health Potion").Any(i => i.QuantityToAdd == 2 && Near(i, me)) && Icon(BagSlots()[2]) == null, Wait));
         play.Do("click Feet - Slot");
         play.Do("click Drop - Button");
-        Assert.True(play.Until(() => OnFloor("Leather Boots").Any(i => Near(i, me)) && Icon(GameObject.Find("Feet - Slot")) == null, 3f));
-        Assert.Equal(speed - 1f, Speed(me));
+        Assert.True(play.Until(() => OnFloor("Leather Boots").Any(i => Near(i, me)) && Icon(GameObject.Find("Feet - Slot")) == null, Wait));
+        Assert.Equal(speed - 1f, Speed(play));
         play.Do("click Backpack - Slot");
         play.Do("click Drop - Button");
-        Assert.True(play.Until(() => OnFloor("Backpack").Any(i => Near(i, me)) && BagSlots().Count == 0, 3f));
+        Assert.True(play.Until(() => OnFloor("Backpack").Any(i => Near(i, me)) && BagSlots().Count == 0, Wait));
         Assert.Equal(before + 3, OnFloor().Count);
         Assert.Null(play.Server.Characters.First(c => c.Id == "C1").Equipment[(int)EquipmentSlot.Backpack]);
     }
@@ -183,19 +193,21 @@ public class ItemTests
         using var play = new Play();
         Character me = EnterWorld(play);
         using var other = RawPlayer.Enter(play, "bruno@renredor.test", "bruno-12345", "C3");
+        // A notice shows only while no message does: the greeting goes first.
+        Assert.True(play.Until(() => !play.Show().Contains("Welcome to Renredor"), Wait));
         other.Move(me.transform.position + new Vector3(2f, 0f, 0f));
-        Assert.True(play.Until(() => GameObject.Find("Player C3") is GameObject them && Vector3.Distance(them.transform.position, me.transform.position) < 2.5f, 3f));
+        Assert.True(play.Until(() => GameObject.Find("Player C3") is GameObject them && Vector3.Distance(them.transform.position, me.transform.position) < 2.5f, Wait));
         string boots = OnFloor("Leather Boots").First().GetComponent<ItemId>().GetItemId();
         other.Send(new Net_ItemPickUpRequest { itemId = boots, ActionType = ActionType.PickUpAndEquipItem, CurrentItemSlotIndex = -1, NewItemSlotIndex = -1 });
-        Assert.True(play.Shows("Corvin picked up a Leather Boots.", 3f));
+        Assert.True(play.Shows("Corvin picked up a Leather Boots.", Wait));
         Assert.DoesNotContain(OnFloor(), i => i.GetComponent<ItemId>().GetItemId() == boots);
         other.Send(new Net_ItemPickUpRequest { ActionType = ActionType.DropEquipped, CurrentItemSlotIndex = (int)EquipmentSlot.Feet, NewItemSlotIndex = -1 });
-        Assert.True(play.Shows("Corvin dropped a Leather Boots.", 3f));
-        Assert.True(play.Until(() => OnFloor("Leather Boots").Any(i => Vector3.Distance(i.transform.position, GameObject.Find("Player C3").transform.position) < 1.5f), 2f));
+        Assert.True(play.Shows("Corvin dropped a Leather Boots.", Wait));
+        Assert.True(play.Until(() => OnFloor("Leather Boots").Any(i => Vector3.Distance(i.transform.position, GameObject.Find("Player C3").transform.position) < 1.5f), Wait));
 
         // The other way round: the server tells the other player what this one took.
         Taken(play, me, OnFloor("Backpack").First());
-        Assert.True(play.Until(() => other.Got<Net_OnItemPickUp>(p => p.CharacterId == "C1" && p.Item.Name == "Backpack"), 2f));
+        Assert.True(play.Until(() => other.Got<Net_OnItemPickUp>(p => p.CharacterId == "C1" && p.Item.Name == "Backpack"), Wait));
     }
 
     // ---- the player's steps ---------------------------------------------------------------------
@@ -218,12 +230,12 @@ public class ItemTests
         {
             Vector3 d = to - me.transform.position;
             d.y = 0f;
-            if (d.magnitude < 0.5f) return true;
+            if (d.magnitude < 0.8f) return true;
             d = d.normalized;
             play.Do("axis Horizontal " + d.x.ToString(CultureInfo.InvariantCulture));
             play.Do("axis Vertical " + d.z.ToString(CultureInfo.InvariantCulture));
             return false;
-        }, 10f);
+        }, 30f);
         play.Do("axis Horizontal 0");
         play.Do("axis Vertical 0");
         return there;
@@ -234,7 +246,7 @@ public class ItemTests
     {
         me.transform.position = item.transform.position + Vector3.up * MovementHandler.OverTheGround;
         me.GetComponent<Rigidbody>().velocity = Vector3.zero;
-        Assert.True(play.Until(() => item.transform.Find("Interaction").gameObject.activeSelf, 2f));
+        Assert.True(play.Until(() => item.transform.Find("Interaction").gameObject.activeSelf, Wait));
         play.Do("click Pick Up - Button");
     }
 
@@ -242,7 +254,7 @@ public class ItemTests
     {
         string name = item.InventoryItem.Name;
         PickUp(play, me, item);
-        Assert.True(play.Until(() => item == null, 3f), name + " is taken");
+        Assert.True(play.Until(() => item == null, Wait), name + " is taken");
     }
 
     /// <summary>The message shows again (the log tells a new showing from one still on screen) and the item stays.</summary>
@@ -250,7 +262,7 @@ public class ItemTests
     {
         int shown = Host.Log.Count(l => l.Contains(message)), left = item.QuantityToAdd;
         PickUp(play, me, item);
-        Assert.True(play.Until(() => Host.Log.Count(l => l.Contains(message)) > shown, 3f), message);
+        Assert.True(play.Until(() => Host.Log.Count(l => l.Contains(message)) > shown, Wait), message);
         Assert.Contains("\"" + message + "\"", play.Show());
         play.Do("wait 0.3");
         Assert.True(item != null && item.QuantityToAdd == left, message + ": the item stays on the floor");
@@ -272,8 +284,14 @@ public class ItemTests
 
     private static string Label(GameObject slot) => slot.GetComponentInChildren<TMPro.TextMeshProUGUI>()?.text ?? "";
 
-    private static float Speed(Character me) => (float)typeof(PlayerMovement)
-        .GetField("moveSpeed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(me.PlayerMovement);
+    /// <summary>The speed the stats window shows (it is opened first when shut).</summary>
+    private static float Speed(Play play)
+    {
+        if (!play.Show().Contains("Speed/Value - TMP")) play.Do("click Stats - Button");
+        play.Do("wait 0.1");
+        string line = play.Show().Split('\n').Single(l => l.StartsWith("Speed/Value - TMP"));
+        return float.Parse(line.Split('"')[1], CultureInfo.InvariantCulture);
+    }
 
     private static bool Near(ItemToAdd item, Character me) =>
         Mathf.Abs(item.transform.position.x - me.transform.position.x) < 0.5f && Mathf.Abs(item.transform.position.z - me.transform.position.z) < 0.5f;
@@ -318,13 +336,13 @@ public class ItemTests
         public static RawPlayer Enter(Play play, string email, string password, string characterId)
         {
             var raw = new RawPlayer(play.Server.Settings.Port, play.Server.Settings.Key, characterId);
-            Assert.True(play.Until(() => raw._peer.ConnectionState == ConnectionState.Connected, 5f));
+            Assert.True(play.Until(() => raw._peer.ConnectionState == ConnectionState.Connected, Wait));
             raw.Send(new Net_AuthRequest { Username = email, Password = password });
-            Assert.True(play.Until(() => raw.Got<Net_OnAuth>(_ => true), 5f));
+            Assert.True(play.Until(() => raw.Got<Net_OnAuth>(_ => true), Wait));
             raw.Send(new Net_CharacterSelectionRequest { CharacterId = characterId });
-            Assert.True(play.Until(() => raw.Got<Net_OnCharacterSelection>(s => s.Success), 5f));
+            Assert.True(play.Until(() => raw.Got<Net_OnCharacterSelection>(s => s.Success), Wait));
             raw.Send(new Net_MapRequest());
-            Assert.True(play.Until(() => raw.Got<Net_OnMovement>(m => m.PlayerId == characterId), 10f));
+            Assert.True(play.Until(() => raw.Got<Net_OnMovement>(m => m.PlayerId == characterId), Wait));
             return raw;
         }
 

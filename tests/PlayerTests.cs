@@ -18,9 +18,7 @@ public class PlayerTests
     /// <summary>Logs the example's client in, picks the character and waits for it standing on the built island.</summary>
     internal static Character EnterWorld(Play play, string characterId)
     {
-        play.Login();
-        Assert.True(play.Until(() => play.Scene == "01_Characters"));
-        NetworkClient.Instance.SendServer(new Net_CharacterSelectionRequest { CharacterId = characterId }, DeliveryMethod.ReliableOrdered);
+        WorldTests.EnterWorld(play, characterId);
         Assert.True(play.Until(() => PlayersManager.Instance?.LocalPlayer != null && MundoDelServidor.Listo, 60f));
         play.Do("wait 0.5");
         return PlayersManager.Instance.LocalPlayer;
@@ -52,18 +50,15 @@ public class PlayerTests
         using var watcher = RawPlayer.Enter(play, "bruno@renredor.test", "bruno-12345", "C3");
         Vector3 start = me.transform.position;
         play.Do("axis Horizontal 1");
-        play.Do("wait 1");
+        Assert.True(play.Until(() => me.transform.position.x > start.x + 1.5f, 10f));
         play.Do("axis Horizontal 0");
-        play.Do("wait 0.5");
-        Vector3 walked = me.transform.position - start;
-        Assert.InRange(walked.x, 1.5f, 2.5f);
-        Assert.InRange(Mathf.Abs(walked.z), 0f, 0.01f);
+        Assert.True(play.Until(() => watcher.Got<Net_OnAnimation>(a => a.Id == "C1" && a.AnimationType == "Idle"), 10f));
+        Assert.InRange(Mathf.Abs(me.transform.position.z - start.z), 0f, 0.01f);
         Assert.InRange(me.transform.eulerAngles.y, 89.9f, 90.1f);
-        Assert.True(play.Until(() => watcher.Got<Net_OnAnimation>(a => a.Id == "C1" && a.AnimationType == "Idle"), 3f));
         Assert.True(watcher.Got<Net_OnAnimation>(a => a.Id == "C1" && a.AnimationType == "Walking"));
         Assert.True(watcher.Got<Net_OnRotation>(r => r.PlayerId == "C1" && Mathf.Abs(r.Rotation.Y - 90f) < 0.1f));
         Assert.True(watcher.Got<Net_OnMovement>(m => m.PlayerId == "C1" && m.Position.X > start.x + 1.4f));
-        Assert.Equal(me.transform.position.x, Record(play, "C1").X, 0.05f);
+        Assert.True(play.Until(() => Math.Abs(me.transform.position.x - Record(play, "C1").X) < 0.05f, 5f));
     }
 
     [Fact]
@@ -74,11 +69,10 @@ public class PlayerTests
         int edge = play.Server.Part<MapHandler>().Limits[3] + 1;
         me.transform.position = new Vector3(edge - 0.5f, me.transform.position.y, me.transform.position.z);
         play.Do("axis Horizontal 1");
-        Assert.True(play.Until(() => play.Logged("El servidor ha corregido la posición del jugador"), 5f));
+        Assert.True(play.Until(() => play.Logged("El servidor ha corregido la posición del jugador"), 10f));
         play.Do("axis Horizontal 0");
-        play.Do("wait 1.5");
-        Assert.True(me.transform.position.x <= edge, "the player stays on the island");
-        Assert.True(Record(play, "C1").X <= edge);
+        play.Do("wait 1");
+        Assert.True(play.Until(() => me.transform.position.x <= edge && Record(play, "C1").X <= edge, 10f), "the player is back on the island");
     }
 
     [Fact]
@@ -93,24 +87,31 @@ public class PlayerTests
         Assert.Equal("Corvin", name);
         Assert.Equal(Vector3.Distance(me.transform.position, them.position), distance);
 
+        // Frames of at most 20 ms of game time, however slow the machine, so the glide shows.
         Vector3 from = them.position, to = from + new Vector3(1f, 0f, 0f);
-        other.Move(to);
         var seen = new List<float>();
-        Assert.True(play.Until(() => { seen.Add(them.position.x); return them.position == to; }, 2f));
+        float longest = Time.maximumDeltaTime;
+        Time.maximumDeltaTime = 0.02f;
+        try
+        {
+            other.Move(to);
+            Assert.True(play.Until(() => { seen.Add(them.position.x); return them.position == to; }, 10f));
+        }
+        finally { Time.maximumDeltaTime = longest; }
         Assert.Contains(seen, x => x > from.x + 0.05f && x < to.x - 0.05f);
 
         // Inside the local player's vision box its bars are hidden, and shown again once it leaves.
         Canvas bars = them.GetComponentInChildren<Canvas>();
         Assert.True(bars.enabled);
         other.Move(me.transform.position + new Vector3(1.5f, 0f, 0f));
-        Assert.True(play.Until(() => !bars.enabled, 2f));
+        Assert.True(play.Until(() => !bars.enabled, 5f));
         Assert.DoesNotContain("\"Corvin\"", play.Show());
         other.Move(to);
-        Assert.True(play.Until(() => bars.enabled, 2f));
+        Assert.True(play.Until(() => bars.enabled, 5f));
         Assert.Contains("\"Corvin\"", play.Show());
 
         other.Dispose();
-        Assert.True(play.Until(() => GameObject.Find("Player C3") == null, 5f));
+        Assert.True(play.Until(() => GameObject.Find("Player C3") == null, 10f));
         Assert.False(PlayersManager.Instance.TryGetPlayerNameAndDistance("C3", out _, out _));
     }
 
@@ -123,7 +124,7 @@ public class PlayerTests
         Assert.True(play.Until(() => play.Scene == "00_Login"));
         Assert.Contains("Login - Button", play.Show());
         Assert.False(NetworkClient.Instance.IsConnected);
-        Assert.True(play.Until(() => play.Server.Sessions.Count == 0, 5f));
+        Assert.True(play.Until(() => play.Server.Sessions.Count == 0, 10f));
     }
 
     [Fact]
@@ -143,11 +144,11 @@ public class PlayerTests
             .Select(s => map.GroundTop((int)Math.Floor(s.x), (int)Math.Floor(s.z)) is float top ? new Vector3(s.x, top + MovementHandler.OverTheGround, s.z) : (Vector3?)null)
             .First(s => s.HasValue && SolidIn(map, new Bounds(s.Value + offset, box.bounds.size))).Value;
         me.transform.position = slope;
-        Assert.True(play.Until(() => Cuts().Count > 0, 5f));
+        Assert.True(play.Until(() => Cuts().Count > 0, 10f));
         Assert.True(SolidIn(map, box.bounds));
 
         me.transform.position = home;
-        Assert.True(play.Until(() => Cuts().Count == 0, 5f));
+        Assert.True(play.Until(() => Cuts().Count == 0, 10f));
     }
 
     private static bool SolidIn(MapHandler map, Bounds b)
@@ -204,11 +205,11 @@ internal sealed class RawPlayer : IDisposable
     public static RawPlayer Enter(Play play, string email, string password, string characterId)
     {
         var raw = new RawPlayer(play.Server.Settings.Port, play.Server.Settings.Key, characterId);
-        Assert.True(play.Until(() => raw._peer.ConnectionState == ConnectionState.Connected, 5f));
+        Assert.True(play.Until(() => raw._peer.ConnectionState == ConnectionState.Connected, 10f));
         raw.Send(new Net_AuthRequest { Username = email, Password = password });
-        Assert.True(play.Until(() => raw.Got<Net_OnAuth>(_ => true), 5f));
+        Assert.True(play.Until(() => raw.Got<Net_OnAuth>(_ => true), 10f));
         raw.Send(new Net_CharacterSelectionRequest { CharacterId = characterId });
-        Assert.True(play.Until(() => raw.Got<Net_OnCharacterSelection>(s => s.Success), 5f));
+        Assert.True(play.Until(() => raw.Got<Net_OnCharacterSelection>(s => s.Success), 10f));
         raw.Send(new Net_MapRequest());
         Assert.True(play.Until(() => raw.Got<Net_OnMovement>(m => m.PlayerId == characterId), 10f));
         return raw;

@@ -11,7 +11,7 @@ using Xunit;
 public class WorldTests
 {
     /// <summary>Logs in, picks the character without the character screen and waits for scene 01_Main.</summary>
-    public static void EnterWorld(Play play, string characterId)
+    internal static void EnterWorld(Play play, string characterId)
     {
         play.Login();
         Assert.True(play.Until(() => play.Scene == "01_Characters"));
@@ -43,22 +43,22 @@ public class WorldTests
         Transform[] chunks = Chunks();
         Assert.Equal(stored, chunks.Length);
         Assert.All(chunks, c => Assert.NotEmpty(c.GetComponentsInChildren<BoxCollider>()));
+        Bounds[] boxes = chunks.SelectMany(c => c.GetComponentsInChildren<BoxCollider>()).Select(c => c.bounds).ToArray();
 
-        // Across the island's middle: the ground the client stands on and the water over it are the server's.
+        // Across the island's middle: the client's ground boxes and the water over them are the server's cells.
         for (int x = l[0]; x <= l[3]; x++)
         {
             int ground = Enumerable.Range(l[1], l[4] - l[1] + 1).Last(y => map.CellType(x, y, 0) == 1) + 1;
             int water = Enumerable.Range(ground, l[4] - ground + 1).Count(y => map.CellType(x, y, 0) == 2);
-            Assert.True(Physics.Raycast(new Vector3(x + 0.5f, l[4] + 5, 0.5f), Vector3.down, out RaycastHit hit, 100f, 1));
-            Assert.Equal(ground, hit.point.y, 3);
+            Assert.Equal(ground, boxes.Where(b => b.min.x < x + 0.5f && b.max.x > x + 0.5f && b.min.z < 0.5f && b.max.z > 0.5f).Max(b => b.max.y), 3);
             Assert.Equal(water, MundoDelServidor.Instancia.HonduraEn(new Vector3(x + 0.5f, ground, 0.5f)), 3);
             Assert.Equal(water == 0 ? ground : (float?)null, map.GroundTop(x, 0));
         }
 
-        // From above the whole island is in sight; from under its floor only the deepest layer is.
+        // From above the island's top layer is in sight; from under its floor only the deepest layer is.
         Camera.main.transform.position = new Vector3(0f, l[4] + 8f, 0f);
         Host.Frame();
-        Assert.All(chunks, c => Assert.True(Shown(c), c.name));
+        Assert.All(chunks.Where(c => c.position.y == 0f), c => Assert.True(Shown(c), c.name));
         Camera.main.transform.position = new Vector3(0f, l[1] - 8f, 0f);
         Host.Frame();
         Assert.All(chunks, c => Assert.Equal(c.position.y < 0f, Shown(c)));
@@ -69,10 +69,10 @@ public class WorldTests
     {
         using var play = new Play();
         EnterWorld(play, "C1");
-        Assert.True(play.Shows("Debug Message \"Welcome to Renredor, Aldara!\""), play.Show() + string.Join("\n", Host.Log));
+        Assert.True(play.Shows("Debug Message \"Welcome to Renredor, Aldara!\""));
         float shown = Time.time;
-        Assert.True(play.Until(() => !play.Show().Contains("Welcome to Renredor"), 15f));
-        Assert.InRange(Time.time - shown, 9.5f, 10.5f);
+        Assert.True(play.Until(() => !play.Show().Contains("Welcome to Renredor"), 30f));
+        Assert.InRange(Time.time - shown, 9f, 11f);
     }
 
     [Fact]

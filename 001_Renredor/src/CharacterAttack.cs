@@ -59,12 +59,12 @@ public class CharacterAttack : MonoBehaviour
             return;
         }
         if (Vector3.Distance(transform.position, CreatureTarget.transform.position) > Weapon.Range) return;
+        _nextAttackTime = Time.time + secondsBetweenAttacks / _attackSpeedMultiplier;
         if (Weapon.ProjectilePrefab == null)
         {
             Debug.LogWarning($"{Weapon.Name} has no projectile to fire.");
             return;
         }
-        _nextAttackTime = Time.time + secondsBetweenAttacks / _attackSpeedMultiplier;
         Projectile projectile = Instantiate(Weapon.ProjectilePrefab, transform.position + projectileOffset, transform.rotation);
         projectile.InitProjectile(this);
     }

@@ -31,11 +31,11 @@ namespace Renredor.Example
             });
             var old = r.Managers.gameObject.AddComponent<ItemManager>();
             Ui.Set(old, "_itemsContainer", r.ItemContainer.gameObject);
-            Ui.Set(old, "_itemPrefab", Host.Prefab("Item", go => go.AddComponent<ItemId>()));
+            Ui.Set(old, "_itemPrefab", Host.Prefab("Old Item", go => go.AddComponent<ItemId>()));
 
             // Backpacks: their panels, slots and the slot's action menu, under the canvas.
             GameObject slot = Host.Prefab("Slot", go => Slot(go, nameof(InventorySlot.ClickSlot)));
-            var containers = r.ContainerManager.gameObject.AddComponent<ContainerManager>();
+            r.ContainerManager.gameObject.AddComponent<ContainerManager>();
             var containersUi = r.ContainerManager.gameObject.AddComponent<ContainerManagerUI>();
             containersUi.containerParent = Ui.Object("Containers", r.Canvas.transform).transform;
             containersUi.containerPrefab = ContainerPanelPrefab();
@@ -65,10 +65,9 @@ namespace Renredor.Example
             var inventoryUi = inventoryPanel.AddComponent<InventoryUI>();
             inventoryUi.itemsParent = inventorySlots;
             Ui.Set(inventoryUi, "panelInventoryButtons", inventoryButtons);
+            // Its slots are all placed above: with slotsNumber 0 Initialize adds none.
             Ui.Set(inventoryUi, "inventorySlotPrefab", slot.GetComponent<InventorySlot>());
-            // The panel's slots are all placed above: Initialize adds none.
             Ui.Set(inventoryUi, "container", inventorySlots);
-            Ui.Set(inventory, "slotsNumber", 0);
         }
 
         /// <summary>A slot: its Button wired to method of its InventorySlot, an icon, and a quantity over it.</summary>

@@ -139,21 +139,28 @@ namespace UnityEngine
 
         internal static Bounds ToWorld(Transform t, Vector3 center, Vector3 size)
         {
-            Vector3 h = size * 0.5f;
-            Vector3 first = t.TransformPoint(center - h);
-            var b = new Bounds(first, Vector3.zero);
-            for (int i = 1; i < 8; i++)
-                b.Encapsulate(t.TransformPoint(center + new Vector3((i & 1) == 0 ? -h.x : h.x, (i & 2) == 0 ? -h.y : h.y, (i & 4) == 0 ? -h.z : h.z)));
-            return b;
+            // The centre and the three half-axes in the world; the box that holds the corners spans their absolute sums.
+            Vector3 h = size * 0.5f, c = t.TransformPoint(center);
+            Vector3 x = t.TransformPoint(center + new Vector3(h.x, 0f, 0f)) - c;
+            Vector3 y = t.TransformPoint(center + new Vector3(0f, h.y, 0f)) - c;
+            Vector3 z = t.TransformPoint(center + new Vector3(0f, 0f, h.z)) - c;
+            return new Bounds(c, 2f * new Vector3(Mathf.Abs(x.x) + Mathf.Abs(y.x) + Mathf.Abs(z.x),
+                Mathf.Abs(x.y) + Mathf.Abs(y.y) + Mathf.Abs(z.y), Mathf.Abs(x.z) + Mathf.Abs(y.z) + Mathf.Abs(z.z)));
         }
 
         /// <summary>One step: bodies fall and move, then the triggers are told what they touch.</summary>
         public static void Simulate(float step)
         {
+            // Colliders without a body do not move during a step: their boxes are read once per step.
+            _still = Colliders.Where(c => c.Live && c.attachedRigidbody == null).ToDictionary(c => c, c => c.bounds);
             foreach (Rigidbody body in Bodies.ToList())
                 if (!body._destroyed && !body.isKinematic && body.gameObject.activeInHierarchy) Move(body, step);
             Triggers();
+            _still = null;
         }
+
+        private static Dictionary<Collider, Bounds> _still;
+        private static Bounds BoundsOf(Collider c) => _still != null && _still.TryGetValue(c, out Bounds b) ? b : c.bounds;
 
         private static Collider[] Own(Rigidbody body) =>
             body.GetComponentsInChildren<Collider>().Where(c => c.Live && !c.isTrigger && c.attachedRigidbody == body).ToArray();
@@ -177,7 +184,7 @@ namespace UnityEngine
                     foreach (Collider other in Colliders)
                     {
                         if (other.isTrigger || !other.Live || own.Contains(other)) continue;
-                        Bounds o = other.bounds;
+                        Bounds o = BoundsOf(other);
                         if (!Overlap(b, o)) continue;
                         // Out the way it came, or up when it was not moving on this axis.
                         float back = delta > 0f ? o.min[a] - b.max[a] : delta < 0f || a == 1 ? o.max[a] - b.min[a] : 0f;
@@ -199,15 +206,15 @@ namespace UnityEngine
         private static void Triggers()
         {
             var now = new HashSet<(Collider, Collider)>();
-            List<Collider> moving = Colliders.Where(c => c.Live && c.attachedRigidbody != null).ToList();
+            List<Collider> moving = Colliders.Where(c => !_still.ContainsKey(c) && c.Live && c.attachedRigidbody != null).ToList();
             foreach (Collider trigger in Colliders.Where(c => c.isTrigger && c.Live).ToList())
             {
                 Bounds tb = trigger.bounds;
                 foreach (Collider other in trigger.attachedRigidbody != null ? Colliders.Where(c => c.Live) : moving)
                 {
-                    if (other == trigger || other.attachedRigidbody != null && other.attachedRigidbody == trigger.attachedRigidbody) continue;
+                    if (other == trigger || !_still.ContainsKey(other) && other.attachedRigidbody != null && other.attachedRigidbody == trigger.attachedRigidbody) continue;
                     if (other.isTrigger && now.Contains((other, trigger))) continue;
-                    if (Overlap(tb, other.bounds)) now.Add((trigger, other));
+                    if (Overlap(tb, BoundsOf(other))) now.Add((trigger, other));
                 }
             }
             HashSet<(Collider, Collider)> before = _touching;

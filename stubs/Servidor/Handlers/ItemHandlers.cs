@@ -76,13 +76,13 @@ namespace Renredor.Servidor.Handlers
             return item;
         }
 
-        public static SceneItemNetDto Dto(FloorItem f) => new SceneItemNetDto
+        public void Handle(INetPacket iNetPacket, int connectionId) => _server.Send(connectionId, new Net_OnSceneItemStatus
         {
-            Id = f.Id, ItemId = f.Stack.Item.Id, Quantity = f.Stack.Quantity, Position = f.Position, Item = ItemPickUpHandler.Make(f.Stack),
-        };
-
-        public void Handle(INetPacket iNetPacket, int connectionId) =>
-            _server.Send(connectionId, new Net_OnSceneItemStatus { ItemList = Floor.Select(Dto).ToArray() });
+            ItemList = Floor.Select(f => new SceneItemNetDto
+            {
+                Id = f.Id, ItemId = f.Stack.Item.Id, Quantity = f.Stack.Quantity, Position = f.Position, Item = ItemPickUpHandler.Make(f.Stack),
+            }).ToArray(),
+        });
     }
 
     [HandlerRegister(PacketType.ItemStatusRequest)]
@@ -180,10 +180,14 @@ namespace Renredor.Servidor.Handlers
             return null;
         }
 
-        /// <summary>One of a potion; SceneItemId: the container, NewItemSlotIndex: the slot, Item.Quantity: what is left.</summary>
+        /// <summary>
+        /// One of a potion, whose health or mana the character gains (everyone is told); SceneItemId:
+        /// the container, NewItemSlotIndex: the slot, Item.Quantity: what is left.
+        /// </summary>
         private string Use(Session s, Net_ItemPickUpRequest r)
         {
-            ItemStack bag = Container(s.Character, r.containerItemId);
+            CharacterRecord c = s.Character;
+            ItemStack bag = Container(c, r.containerItemId);
             ItemStack used = At(bag?.Contents, r.CurrentItemSlotIndex);
             if (used == null) return "There is nothing to use in that slot.";
             if (!used.Item.Type.Contains("Potion")) return $"{used.Item.Name} can't be used.";
@@ -193,6 +197,16 @@ namespace Renredor.Servidor.Handlers
                 SceneItemId = bag.Item.Id, ItemId = used.Item.Id, Quantity = used.Quantity, ActionType = ActionType.Use, Item = Make(used),
                 NewItemSlotIndex = r.CurrentItemSlotIndex, CurrentItemSlotIndex = r.CurrentItemSlotIndex,
             }, everyone: false);
+            if (used.Item.Type == nameof(HealthPotionItem))
+            {
+                c.Health = Math.Min(c.Health + used.Item.HealthAmount, c.MaxHealth);
+                _server.SendToPlayers(HealthHandler.HealthOf(c));
+            }
+            else if (used.Item.Type == nameof(ManaPotionItem))
+            {
+                c.Mana = Math.Min(c.Mana + used.Item.ManaAmount, c.MaxMana);
+                _server.SendToPlayers(HealthHandler.ManaOf(c));
+            }
             return null;
         }
 
@@ -347,21 +361,9 @@ namespace Renredor.Servidor.Handlers
 
         private static ItemStack At(ItemStack[] slots, int i) => slots != null && i >= 0 && i < slots.Length ? slots[i] : null;
 
-        /// <summary>The worn backpack, or a container inside it, by its id.</summary>
-        private static ItemStack Container(CharacterRecord c, string id)
-        {
-            var open = new Stack<ItemStack>();
-            if (c.Equipment[BackpackSlot] is ItemStack worn) open.Push(worn);
-            while (open.Count > 0)
-            {
-                ItemStack bag = open.Pop();
-                if (bag.Contents == null) continue;
-                if (bag.Item.Id == id) return bag;
-                foreach (ItemStack inside in bag.Contents)
-                    if (inside != null) open.Push(inside);
-            }
-            return null;
-        }
+        /// <summary>The worn backpack when the id names it: no container can go into a backpack, so it is the only one open.</summary>
+        private static ItemStack Container(CharacterRecord c, string id) =>
+            c.Equipment[BackpackSlot] is ItemStack bag && bag.Item.Id == id ? bag : null;
 
         /// <summary>How many of the item still fit: the room on its stacks and a stack per empty slot.</summary>
         private static int Room(ItemStack[] slots, ItemSettings item) =>

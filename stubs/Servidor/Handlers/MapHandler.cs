@@ -1,7 +1,7 @@
 // Part of the game server's stand-in: the island. It is generated at start from the header of the
 // client's palette (so type ids and fingerprint match) and read back from the world file; each map
 // request gets the map's info and every stored chunk, and the first one after a character was chosen
-// brings that character into the world, where it is welcomed.
+// also brings that character into the world, where it is welcomed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,12 +43,16 @@ namespace Renredor.Servidor.Handlers
             return x < l[0] || x > l[3] || z < l[2] || z > l[5] ? null : _island.Tops[x - l[0], z - l[2]];
         }
 
+        /// <summary>
+        /// The character enters before the map goes out, so that the welcome reaches the client first and a
+        /// client that refuses the map shows its refusal over it.
+        /// </summary>
         public void Handle(INetPacket iNetPacket, int connectionId)
         {
+            if (_server.Sessions.TryGetValue(connectionId, out Session session) && session.Character != null) _server.Enter(session);
             _server.Send(connectionId, new Net_OnMapInfo { PaletteFingerprint = _island.Fingerprint, Chunks = _island.Chunks.Count, Bounds = _island.Limits });
             foreach (KeyValuePair<long, byte[]> chunk in _island.Chunks)
                 _server.Send(connectionId, new Net_OnMapChunk { Key = chunk.Key, Data = chunk.Value });
-            if (_server.Sessions.TryGetValue(connectionId, out Session session) && session.Character != null) _server.Enter(session);
         }
 
         private sealed class Island

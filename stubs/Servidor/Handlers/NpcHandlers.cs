@@ -110,7 +110,7 @@ namespace Renredor.Servidor.Handlers
 
         private void Move(SceneNpc npc)
         {
-            npc.SinceSent = 0f; Console.WriteLine($"DBG move {npc.At.X} {DateTime.Now:ss.fff}");
+            npc.SinceSent = 0f;
             _server.SendToPlayers(new Net_OnMovement { PlayerId = npc.S.Id, EntityType = EntityType.Npc, Position = new Position(npc.At.X, npc.At.Y, npc.At.Z) });
         }
 

@@ -125,6 +125,13 @@ namespace Renredor.Servidor.Handlers
         public void Handle(INetPacket iNetPacket, int connectionId)
         {
             var request = (Net_AnimationRequest)iNetPacket;
+            // Creatures live in the clients' scenes: what one player says of one is passed on to the others.
+            if (request.EntityType == EntityType.Creature && _server.Sessions.TryGetValue(connectionId, out Session s) && s.InWorld)
+            {
+                Console.WriteLine($"[server] creature {request.Id}: {request.AnimationType} (from {s.Character.Name})");
+                _server.SendToPlayers(new Net_OnAnimation { Id = request.Id, EntityType = EntityType.Creature, AnimationType = request.AnimationType }, connectionId);
+                return;
+            }
             if (MovementHandler.Own(_server, connectionId, request.Id, request.EntityType) == null) return;
             _server.SendToPlayers(new Net_OnAnimation { Id = request.Id, EntityType = EntityType.Character, AnimationType = request.AnimationType }, connectionId);
         }
