@@ -13,7 +13,7 @@ public class CombatTests
     public void Clicking_the_creature_targets_it_and_shows_its_mark()
     {
         using var play = new Play();
-        Character me = PlayerTests.EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         Assert.DoesNotContain("TargetFX", play.Show());
         Click(play, Wolf().transform.position + Vector3.up);
         Assert.True(play.Shows("TargetFX \"Target\"", Wait));
@@ -24,7 +24,7 @@ public class CombatTests
     public void Clicking_empty_ground_targets_nothing()
     {
         using var play = new Play();
-        Character me = PlayerTests.EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         Click(play, me.transform.position + new Vector3(2f, -1f, 2f));
         Assert.True(play.Until(() => play.Logged("No se ha seleccionado nada"), Wait));
         Assert.DoesNotContain("TargetFX", play.Show());
@@ -84,7 +84,7 @@ public class CombatTests
     public void The_spell_button_makes_its_object()
     {
         using var play = new Play();
-        WorldTests.EnterWorld(play, "C1");
+        play.EnterWorld("C1");
         Assert.DoesNotContain(play.Show().Split('\n'), l => l.EndsWith(" \"Spell\""));
         play.Do("click Spell - Button");
         Assert.Single(play.Show().Split('\n'), l => l.EndsWith(" \"Spell\""));
@@ -95,7 +95,7 @@ public class CombatTests
     public void The_floor_generator_lays_its_tiles()
     {
         using var play = new Play();
-        WorldTests.EnterWorld(play, "C1");
+        play.EnterWorld("C1");
         play.Do("wait 0.1");
         GeneradorSuelo floor = UnityEngine.Object.FindObjectOfType<GeneradorSuelo>();
         Transform[] tiles = floor.transform.Cast<Transform>().ToArray();
@@ -109,7 +109,7 @@ public class CombatTests
     /// <summary>Enters with C1, walks to the nearest floor bow and picks it up: it is worn at once.</summary>
     private static Character Armed(Play play)
     {
-        Character me = PlayerTests.EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         Assert.True(play.Until(() => UnityEngine.Object.FindObjectsOfType<ItemToAdd>().Any(i => i.InventoryItem?.Name == "Short Bow"), Wait));
         ItemToAdd bow = UnityEngine.Object.FindObjectsOfType<ItemToAdd>().Where(i => i.InventoryItem?.Name == "Short Bow")
             .OrderBy(i => Vector3.Distance(i.transform.position, me.transform.position)).First();

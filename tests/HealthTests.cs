@@ -55,7 +55,7 @@ public class HealthTests
     public void Entering_the_world_fills_the_health_and_mana_bars_and_the_stats_from_the_server()
     {
         using var play = new Play(adjust: s => (s.Health.Health, s.Health.Mana, s.Health.Experience, s.Health.TotalExperience, s.Health.Level, s.Health.NextLevel) = (80, 30, 40, 240, 3, 300));
-        Character me = PlayerTests.EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         Assert.True(play.Shows("Health - Slider [slider 80/100]"));
         string shown = play.Show();
         Assert.Contains("Health - TMP \"80/100\"", shown);
@@ -79,7 +79,7 @@ public class HealthTests
     public void The_experience_button_brings_the_servers_experience_into_the_stats_panel()
     {
         using var play = new Play();
-        PlayerTests.EnterWorld(play, "C1");
+        play.Stand("C1");
         play.Do("click Stats - Button");
         Assert.True(play.Shows("Experience/Value - TMP \"0\""));
         CharacterRecord c = Record(play, "C1");
@@ -99,15 +99,14 @@ public class HealthTests
     public void Each_HUD_button_opens_and_closes_its_panel()
     {
         using var play = new Play();
-        WorldTests.EnterWorld(play, "C1");
-        foreach ((string button, string title) in new[] { ("Stats", "Stats"), ("Inventory", "Inventory"), ("Set", "Set"), ("Store", "Store"), ("Exit", "Logout") })
+        play.EnterWorld("C1");
+        foreach ((string button, string panel) in new[] { ("Stats", "Stats - Window"), ("Inventory", "Inventory - Panel"), ("Set", "Equipment - Panel"), ("Store", "Store - Window"), ("Exit", "Logout - Window") })
         {
-            string panel = "Title - TMP \"" + title + "\"";
-            Assert.DoesNotContain(panel, play.Show());
+            bool open = GameObject.Find(panel) != null;
             Assert.Equal("", play.Do("click " + button + " - Button"));
-            Assert.Contains(panel, play.Show());
+            Assert.NotEqual(open, GameObject.Find(panel) != null);
             play.Do("click " + button + " - Button");
-            Assert.DoesNotContain(panel, play.Show());
+            Assert.Equal(open, GameObject.Find(panel) != null);
         }
     }
 
@@ -115,7 +114,7 @@ public class HealthTests
     public void Walking_into_the_sea_slows_the_walk_and_the_animations_as_the_water_rises_and_land_gives_the_speed_back()
     {
         using var play = new Play();
-        Character me = PlayerTests.EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         MapHandler map = play.Server.Part<MapHandler>();
         (int x, int z, int dx) = Shore(map);
         float g = map.GroundTop(x, z).Value;
@@ -155,7 +154,7 @@ public class HealthTests
     public void Deep_under_water_the_camera_background_takes_the_underwater_tint_and_loses_it_on_land()
     {
         using var play = new Play();
-        Character me = PlayerTests.EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         MapHandler map = play.Server.Part<MapHandler>();
         Camera camera = Camera.main;
         (CameraClearFlags flags, Color colour) = (camera.clearFlags, camera.backgroundColor);
@@ -174,7 +173,7 @@ public class HealthTests
     public void Drowning_lowers_the_health_on_the_server_and_the_bar_until_death_plays_and_hides_the_bars()
     {
         using var play = new Play(adjust: s => s.Health.Health = 20);
-        Character me = PlayerTests.EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         Assert.True(play.Shows("Health - TMP \"20/100\""));
         MapHandler map = play.Server.Part<MapHandler>();
         // Deep enough for the head (1.6 over the soles), not for the camera.

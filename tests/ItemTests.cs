@@ -215,12 +215,9 @@ public class ItemTests
     /// <summary>Logs the example's client in, picks the character and waits for it on the built island.</summary>
     private static Character EnterWorld(Play play, string characterId = "C1")
     {
-        play.Login();
-        Assert.True(play.Until(() => play.Scene == "01_Characters"));
-        NetworkClient.Instance.SendServer(new Net_CharacterSelectionRequest { CharacterId = characterId }, DeliveryMethod.ReliableOrdered);
-        Assert.True(play.Until(() => PlayersManager.Instance?.LocalPlayer != null && MundoDelServidor.Listo && OnFloor().Count > 0, 60f));
-        play.Do("wait 0.3");
-        return PlayersManager.Instance.LocalPlayer;
+        Character me = play.Stand(characterId);
+        Assert.True(play.Until(() => OnFloor().Count > 0, Wait));
+        return me;
     }
 
     /// <summary>Holds the axes towards the spot until the player stands within reach of it.</summary>
@@ -299,74 +296,4 @@ public class ItemTests
     private static string At(Position p) => F(p.X) + ", " + F(p.Y) + ", " + F(p.Z);
     private static string F(float f) => f.ToString("0.##", CultureInfo.InvariantCulture);
 
-    /// <summary>Another player's client, plain: a LiteNetLib peer that logs in, enters and sends what it is given.</summary>
-    private sealed class RawPlayer : IDisposable
-    {
-        private readonly NetManager _net;
-        private readonly NetPeer _peer;
-        private readonly List<INetPacket> _got = new List<INetPacket>();
-        private readonly Thread _poll;
-        private readonly string _id;
-        private volatile bool _stop;
-
-        private RawPlayer(int port, string key, string characterId)
-        {
-            _id = characterId;
-            var packets = new Dictionary<PacketType, Type>();
-            foreach (Type t in typeof(INetPacket).Assembly.GetTypes().Where(t => typeof(INetPacket).IsAssignableFrom(t) && t.Name.StartsWith("Net_On")))
-                packets[((INetPacket)Activator.CreateInstance(t)).Type] = t;
-            var listener = new EventBasedNetListener();
-            listener.NetworkReceiveEvent += (peer, reader, channel, method) =>
-            {
-                if (packets.TryGetValue((PacketType)reader.GetByte(), out Type type))
-                {
-                    var packet = (INetPacket)Activator.CreateInstance(type);
-                    packet.Deserialize(reader);
-                    lock (_got) _got.Add(packet);
-                }
-                reader.Recycle();
-            };
-            _net = new NetManager(listener);
-            _net.Start();
-            _peer = _net.Connect("localhost", port, key);
-            _poll = new Thread(() => { while (!_stop) { _net.PollEvents(); Thread.Sleep(5); } }) { IsBackground = true };
-            _poll.Start();
-        }
-
-        public static RawPlayer Enter(Play play, string email, string password, string characterId)
-        {
-            var raw = new RawPlayer(play.Server.Settings.Port, play.Server.Settings.Key, characterId);
-            Assert.True(play.Until(() => raw._peer.ConnectionState == ConnectionState.Connected, Wait));
-            raw.Send(new Net_AuthRequest { Username = email, Password = password });
-            Assert.True(play.Until(() => raw.Got<Net_OnAuth>(_ => true), Wait));
-            raw.Send(new Net_CharacterSelectionRequest { CharacterId = characterId });
-            Assert.True(play.Until(() => raw.Got<Net_OnCharacterSelection>(s => s.Success), Wait));
-            raw.Send(new Net_MapRequest());
-            Assert.True(play.Until(() => raw.Got<Net_OnMovement>(m => m.PlayerId == characterId), Wait));
-            return raw;
-        }
-
-        public bool Got<T>(Func<T, bool> match) where T : INetPacket
-        {
-            lock (_got) return _got.OfType<T>().Any(match);
-        }
-
-        public void Move(Vector3 to) =>
-            Send(new Net_MovementRequest { Id = _id, EntityType = EntityType.Character, Position = new Position(to.x, to.y, to.z) }, DeliveryMethod.Sequenced);
-
-        public void Send(INetPacket packet, DeliveryMethod method = DeliveryMethod.ReliableOrdered)
-        {
-            var writer = new NetDataWriter();
-            packet.Serialize(writer);
-            _peer.Send(writer, method);
-        }
-
-        public void Dispose()
-        {
-            if (_stop) return;
-            _stop = true;
-            _poll.Join();
-            _net.Stop();
-        }
-    }
 }

@@ -29,7 +29,7 @@ public class NpcTests
             new NpcSettings { Id = "N1", Name = "Mirela", Gender = "Female", Health = 80, MaxHealth = 100, X = 10.5f, Z = 12.5f },
             new NpcSettings { Id = "N2", Name = "Tobin", Gender = "Male", Health = 60, X = 14.5f, Y = 30f, Z = 11.5f },
         });
-        WorldTests.EnterWorld(play, "C1");
+        play.EnterWorld("C1");
         Assert.True(play.Shows("\"Tobin\""));
         string[] mirela = ShownAt(play, 10.5f, play.Server.Part<MapHandler>().GroundTop(10, 12).Value, 12.5f);
         Assert.Contains(mirela, l => l.Contains("\"Mirela\""));
@@ -48,7 +48,7 @@ public class NpcTests
             new NpcSettings { Id = "N1", Name = "Tobin", Gender = "Male", X = 10.5f, Z = 12.5f, Speed = 2f, Pause = 1f,
                 Walk = new List<NpcPoint> { new NpcPoint { X = 12.5f, Z = 12.5f } } },
         });
-        WorldTests.EnterWorld(play, "C1");
+        play.EnterWorld("C1");
         Assert.True(play.Until(() => Shown("N1") != null));
         Transform npc = Shown("N1").transform;
         Animator animator = npc.GetComponentInChildren<Animator>();
@@ -71,7 +71,7 @@ public class NpcTests
             new NpcSettings { Id = "N1", Name = "Mirela", Gender = "Female", X = 10.5f, Z = 12.5f },
             new NpcSettings { Id = "N9", Name = "Latecomer", Gender = "Male", X = 12.5f, Z = 10.5f, Delay = 4f },
         });
-        WorldTests.EnterWorld(play, "C1");
+        play.EnterWorld("C1");
         Assert.True(play.Shows("\"Mirela\""));
         Assert.DoesNotContain("Latecomer", play.Show());
         Assert.True(play.Shows("\"Latecomer\"", 10f));

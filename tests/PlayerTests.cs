@@ -15,22 +15,13 @@ using Xunit;
 
 public class PlayerTests
 {
-    /// <summary>Logs the example's client in, picks the character and waits for it standing on the built island.</summary>
-    internal static Character EnterWorld(Play play, string characterId)
-    {
-        WorldTests.EnterWorld(play, characterId);
-        Assert.True(play.Until(() => PlayersManager.Instance?.LocalPlayer != null && MundoDelServidor.Listo, 60f));
-        play.Do("wait 0.5");
-        return PlayersManager.Instance.LocalPlayer;
-    }
-
     private static CharacterRecord Record(Play play, string id) => play.Server.Characters.First(c => c.Id == id);
 
     [Fact]
     public void Entering_the_world_shows_the_player_standing_on_the_island_with_the_camera_following_it()
     {
         using var play = new Play();
-        Character me = EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         CharacterRecord c = Record(play, "C1");
         Vector3 p = me.transform.position;
         Assert.Equal(c.Y - MovementHandler.OverTheGround, play.Server.Part<MapHandler>().GroundTop((int)Math.Floor(c.X), (int)Math.Floor(c.Z)));
@@ -46,7 +37,7 @@ public class PlayerTests
     public void Holding_an_axis_walks_the_player_facing_its_way_and_the_server_hears_it()
     {
         using var play = new Play();
-        Character me = EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         using var watcher = RawPlayer.Enter(play, "bruno@renredor.test", "bruno-12345", "C3");
         Vector3 start = me.transform.position;
         play.Do("axis Horizontal 1");
@@ -65,7 +56,7 @@ public class PlayerTests
     public void Walking_off_the_island_limits_is_corrected_by_the_server()
     {
         using var play = new Play();
-        Character me = EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         int edge = play.Server.Part<MapHandler>().Limits[3] + 1;
         me.transform.position = new Vector3(edge - 0.5f, me.transform.position.y, me.transform.position.z);
         play.Do("axis Horizontal 1");
@@ -79,7 +70,7 @@ public class PlayerTests
     public void A_second_player_sees_the_first_appear_glide_and_disappear_when_it_logs_out()
     {
         using var play = new Play();
-        Character me = EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         using var other = RawPlayer.Enter(play, "bruno@renredor.test", "bruno-12345", "C3");
         Assert.True(play.Until(() => GameObject.Find("Player C3") != null));
         Transform them = GameObject.Find("Player C3").transform;
@@ -119,7 +110,7 @@ public class PlayerTests
     public void The_logout_button_disconnects_and_shows_the_login_screen()
     {
         using var play = new Play();
-        EnterWorld(play, "C1");
+        play.Stand("C1");
         play.Do("click Logout - Button");
         Assert.True(play.Until(() => play.Scene == "00_Login"));
         Assert.Contains("Login - Button", play.Show());
@@ -131,7 +122,7 @@ public class PlayerTests
     public void The_cut_over_the_player_follows_its_vision_box()
     {
         using var play = new Play();
-        Character me = EnterWorld(play, "C1");
+        Character me = play.Stand("C1");
         MapHandler map = play.Server.Part<MapHandler>();
         BoxCollider box = me.transform.Find("VisionTrigger").GetComponent<BoxCollider>();
         Vector3 home = me.transform.position;
@@ -168,73 +159,3 @@ public class PlayerTests
 /// <summary>
 /// Another player's client, plain: a LiteNetLib peer that logs in, picks a character, asks for the
 /// map as the client does on entering 01_Main, sends movements, and keeps what the server sends.
-/// </summary>
-internal sealed class RawPlayer : IDisposable
-{
-    private readonly NetManager _net;
-    private readonly NetPeer _peer;
-    private readonly List<INetPacket> _got = new List<INetPacket>();
-    private readonly Thread _poll;
-    private readonly string _id;
-    private volatile bool _stop;
-
-    private RawPlayer(int port, string key, string characterId)
-    {
-        _id = characterId;
-        var packets = new Dictionary<PacketType, Type>();
-        foreach (Type t in typeof(INetPacket).Assembly.GetTypes().Where(t => typeof(INetPacket).IsAssignableFrom(t) && t.Name.StartsWith("Net_On")))
-            packets[((INetPacket)Activator.CreateInstance(t)).Type] = t;
-        var listener = new EventBasedNetListener();
-        listener.NetworkReceiveEvent += (peer, reader, channel, method) =>
-        {
-            if (packets.TryGetValue((PacketType)reader.GetByte(), out Type type))
-            {
-                var packet = (INetPacket)Activator.CreateInstance(type);
-                packet.Deserialize(reader);
-                lock (_got) _got.Add(packet);
-            }
-            reader.Recycle();
-        };
-        _net = new NetManager(listener);
-        _net.Start();
-        _peer = _net.Connect("localhost", port, key);
-        _poll = new Thread(() => { while (!_stop) { _net.PollEvents(); Thread.Sleep(5); } }) { IsBackground = true };
-        _poll.Start();
-    }
-
-    public static RawPlayer Enter(Play play, string email, string password, string characterId)
-    {
-        var raw = new RawPlayer(play.Server.Settings.Port, play.Server.Settings.Key, characterId);
-        Assert.True(play.Until(() => raw._peer.ConnectionState == ConnectionState.Connected, 10f));
-        raw.Send(new Net_AuthRequest { Username = email, Password = password });
-        Assert.True(play.Until(() => raw.Got<Net_OnAuth>(_ => true), 10f));
-        raw.Send(new Net_CharacterSelectionRequest { CharacterId = characterId });
-        Assert.True(play.Until(() => raw.Got<Net_OnCharacterSelection>(s => s.Success), 10f));
-        raw.Send(new Net_MapRequest());
-        Assert.True(play.Until(() => raw.Got<Net_OnMovement>(m => m.PlayerId == characterId), 10f));
-        return raw;
-    }
-
-    public bool Got<T>(Func<T, bool> match) where T : INetPacket
-    {
-        lock (_got) return _got.OfType<T>().Any(match);
-    }
-
-    public void Move(Vector3 to) =>
-        Send(new Net_MovementRequest { Id = _id, EntityType = EntityType.Character, Position = new Position(to.x, to.y, to.z) }, DeliveryMethod.Sequenced);
-
-    private void Send(INetPacket packet, DeliveryMethod method = DeliveryMethod.ReliableOrdered)
-    {
-        var writer = new NetDataWriter();
-        packet.Serialize(writer);
-        _peer.Send(writer, method);
-    }
-
-    public void Dispose()
-    {
-        if (_stop) return;
-        _stop = true;
-        _poll.Join();
-        _net.Stop();
-    }
-}

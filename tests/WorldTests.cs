@@ -10,15 +10,6 @@ using Xunit;
 
 public class WorldTests
 {
-    /// <summary>Logs in, picks the character without the character screen and waits for scene 01_Main.</summary>
-    internal static void EnterWorld(Play play, string characterId)
-    {
-        play.Login();
-        Assert.True(play.Until(() => play.Scene == "01_Characters"));
-        NetworkClient.Instance.SendServer(new Net_CharacterSelectionRequest { CharacterId = characterId }, DeliveryMethod.ReliableOrdered);
-        Assert.True(play.Until(() => play.Scene == "01_Main"));
-    }
-
     private static Transform[] Chunks() =>
         GameObject.Find("Mundo del servidor")?.transform.Cast<Transform>().Where(t => t.name.StartsWith("Trozo ")).ToArray() ?? new Transform[0];
 
@@ -28,7 +19,7 @@ public class WorldTests
     public void Entering_builds_the_island_the_server_sends_and_hides_chunks_out_of_the_cameras_sight()
     {
         using var play = new Play();
-        EnterWorld(play, "C1");
+        play.EnterWorld("C1");
         Assert.True(play.Until(() => MundoDelServidor.Listo, 20f));
         Assert.Equal(SimulationMode.FixedUpdate, Physics.simulationMode);
 
@@ -68,7 +59,7 @@ public class WorldTests
     public void The_server_welcomes_the_player_in_the_debug_panel_for_ten_seconds()
     {
         using var play = new Play();
-        EnterWorld(play, "C1");
+        play.EnterWorld("C1");
         Assert.True(play.Shows("Debug Message \"Welcome to Renredor, Aldara!\""));
         float shown = Time.time;
         Assert.True(play.Until(() => !play.Show().Contains("Welcome to Renredor"), 30f));
@@ -89,7 +80,7 @@ public class WorldTests
         try
         {
             using var play = new Play(adjust: s => s.World.Palette = file);
-            EnterWorld(play, "C1");
+            play.EnterWorld("C1");
             Assert.True(play.Shows("Debug Message \"The map of the server does not match this version of the game. Please download the latest version.\""));
             play.Do("wait 1");
             Assert.Empty(Chunks());

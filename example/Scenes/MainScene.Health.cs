@@ -1,6 +1,7 @@
 // Scene 01_Main's health part as the editor holds it (Unity can't be had here): UIManager under
-// Managers, and on the canvas its health and mana bars, the stat texts, its panels (shut at start)
-// and the HUD buttons wired in the Inspector to its OpenClosePanel methods.
+// Managers, and on the canvas its health and mana bars, the stat texts, its panels (shut at start;
+// the inventory and equipment ones are the items' panels) and the HUD buttons wired in the Inspector
+// to its OpenClosePanel methods.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -28,8 +29,6 @@ namespace Renredor.Example
             Stat(ui, "statLevelTMP", stats, "Level");
             Stat(ui, "statExperienceRequiredNextLevelTMP", stats, "Next Level");
             Stat(ui, "statSpeedTMP", stats, "Speed");
-            Window(ui, "panelInventary", r, "Inventory");
-            Window(ui, "panelSet", r, "Set");
             Window(ui, "panelStore", r, "Store");
             Window(ui, "panelLogout", r, "Logout");
             GameObject dead = Window(ui, "panelDead", r, "Dead", "You died.");

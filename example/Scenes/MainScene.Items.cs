@@ -53,6 +53,11 @@ namespace Renredor.Example
 
             // The old inventory panel: its slots placed in the panel, showing the items of its list.
             GameObject inventoryPanel = Ui.Panel(r.Canvas.transform, "Inventory - Panel");
+            // UIManager's inventory and set buttons open and close these two (open at start: their
+            // managers gather the slots when they start).
+            UIManager hud = r.Managers.GetComponentInChildren<UIManager>();
+            Ui.Set(hud, "panelInventary", inventoryPanel);
+            Ui.Set(hud, "panelSet", equipmentPanel);
             Transform inventorySlots = Ui.Object("Inventory Slots", inventoryPanel.transform).transform;
             for (int i = 1; i <= 4; i++) Slot(Ui.Object("Inventory Slot " + i, inventorySlots), nameof(InventorySlot.ClickSlot));
             GameObject inventoryButtons = Ui.Panel(inventoryPanel.transform, "Inventory Buttons", false);
