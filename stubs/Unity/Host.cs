@@ -520,7 +520,8 @@ namespace UnityEngine
         {
             string line = kind + (message ?? "Null");
             lock (Host.Log) Host.Log.Add(line);
-            if (Host.EchoLog) Console.WriteLine(line);
+            // The log goes to standard error, the console screen (show) to standard output.
+            if (Host.EchoLog) Console.Error.WriteLine(line);
         }
     }
 
