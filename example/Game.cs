@@ -33,10 +33,16 @@ namespace Renredor.Example
             Host.Layers[9] = "Creature";
             foreach (Type shown in new[] { typeof(PlayerId), typeof(NpcId), typeof(ItemId), typeof(CreatureId) })
                 if (!HostConsole.Positioned.Contains(shown)) HostConsole.Positioned.Add(shown);
+            // The island's chunks, which MundoDelServidor builds under itself.
+            if (HostConsole.Described.Count == 0) HostConsole.Described.Add(Chunk);
             Host.RegisterScene("00_Login", LoginScene.Build);
             Host.RegisterScene("01_Characters", CharactersScene.Build);
             Host.RegisterScene("01_CreateCharacter", CreateCharacterScene.Build);
             Host.RegisterScene("01_Main", MainScene.Build);
         }
+
+        private static string Chunk(GameObject go) =>
+            go.transform.parent != null && go.transform.parent.GetComponent<MundoDelServidor>() != null && go.name.StartsWith("Trozo ")
+                ? "chunk, " + go.GetComponentsInChildren<Collider>().Length + " colliders" : null;
     }
 }

@@ -34,6 +34,7 @@ public class WorldTests
         Transform[] chunks = Chunks();
         Assert.Equal(stored, chunks.Length);
         Assert.All(chunks, c => Assert.NotEmpty(c.GetComponentsInChildren<BoxCollider>()));
+        Assert.Equal(stored, play.Show().Split('\n').Count(line => line.StartsWith("Trozo ") && line.Contains(" colliders]")));
         Bounds[] boxes = chunks.SelectMany(c => c.GetComponentsInChildren<BoxCollider>()).Select(c => c.bounds).ToArray();
 
         // Across the island's middle: the client's ground boxes and the water over them are the server's cells.

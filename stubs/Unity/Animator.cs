@@ -8,13 +8,7 @@ namespace UnityEngine
 {
     public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
 
-    public enum HumanBodyBones
-    {
-        Hips = 0, LeftUpperLeg = 1, RightUpperLeg = 2, LeftLowerLeg = 3, RightLowerLeg = 4, LeftFoot = 5, RightFoot = 6,
-        Spine = 7, Chest = 8, Neck = 9, Head = 10, LeftShoulder = 11, RightShoulder = 12, LeftUpperArm = 13,
-        RightUpperArm = 14, LeftLowerArm = 15, RightLowerArm = 16, LeftHand = 17, RightHand = 18, LeftToes = 19,
-        RightToes = 20, LeftEye = 21, RightEye = 22, Jaw = 23, UpperChest = 54,
-    }
+    public enum HumanBodyBones { Head = 10 }
 
     public class Animator : Behaviour
     {
@@ -26,7 +20,7 @@ namespace UnityEngine
         public AnimatorCullingMode cullingMode { get; set; }
 
         /// <summary>Human when a child is named like a bone.</summary>
-        public bool isHuman => Enum.GetValues(typeof(HumanBodyBones)).Cast<HumanBodyBones>().Any(b => GetBoneTransform(b) != null);
+        public bool isHuman => GetBoneTransform(HumanBodyBones.Head) != null;
 
         public void SetBool(string name, bool value) => _bools[name] = value;
         public bool GetBool(string name) => _bools.TryGetValue(name, out bool v) ? v : _triggers.Contains(name);

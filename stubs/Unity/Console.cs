@@ -18,6 +18,8 @@ namespace UnityEngine
     {
         /// <summary>Components whose objects `show` lists with their world position (players, NPCs, items, creatures).</summary>
         public static readonly List<Type> Positioned = new List<Type>();
+        /// <summary>Other things `show` lists: a description of an object, or null to leave it out.</summary>
+        public static readonly List<Func<GameObject, string>> Described = new List<Func<GameObject, string>>();
 
         private const string Help = "commands: show, type <object> <text...>, click <object>, axis <Horizontal|Vertical> <value>, mouse <x> <y>, key <KeyCode>, wait <seconds>, quit";
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -233,6 +235,8 @@ namespace UnityEngine
                         parts.Add("[" + type.Name + " at (" + Number(p.x) + ", " + Number(p.y) + ", " + Number(p.z) + ")]");
                         break;
                     }
+                foreach (Func<GameObject, string> describe in Described)
+                    if (describe(go) is string description) parts.Add("[" + description + "]");
                 if (parts.Count > 0) text.Append('\n').Append(UniquePath(go, active)).Append(' ').Append(string.Join(" ", parts));
             }
             return text.ToString();

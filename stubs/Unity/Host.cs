@@ -531,7 +531,7 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, E = 101, I = 105, Q = 113 }
+    public enum KeyCode { None = 0, Escape = 27 }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
