@@ -382,7 +382,7 @@ namespace UnityEngine
 
         internal static void StopCoroutine(MonoBehaviour owner, Coroutine handle, IEnumerator body)
         {
-            foreach (Routine r in _routines.Where(r => r.Owner == owner && (handle == null && body == null || r.Handle == handle || ReferenceEquals(r.Body, body))).ToList())
+            foreach (Routine r in _routines.Where(r => r.Owner == owner && (handle != null && r.Handle == handle || body != null && ReferenceEquals(r.Body, body))).ToList())
             {
                 r.Handle.done = true;
                 _routines.Remove(r);
@@ -467,8 +467,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     public static class Time
@@ -476,7 +474,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime => time;
-        public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => (float)Host.Now;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get; private set; }
@@ -487,7 +484,6 @@ namespace UnityEngine
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
             _frameDelta = deltaTime = dt * timeScale;
             time += deltaTime;
         }
@@ -551,7 +547,6 @@ namespace UnityEngine
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
         public static float GetAxis(string axisName) => _axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => Math.Sign(GetAxis(axisName));
         public static bool GetKeyDown(KeyCode key) => _keysDown.Contains(key);
         public static bool GetMouseButtonDown(int button) => _buttonsDown.Contains(button);
 
