@@ -56,18 +56,15 @@ public class HealthTests
     {
         using var play = new Play(adjust: s => (s.Health.Health, s.Health.Mana, s.Health.Experience, s.Health.TotalExperience, s.Health.Level, s.Health.NextLevel) = (80, 30, 40, 240, 3, 300));
         Character me = play.Stand("C1");
-        Assert.True(play.Shows("Health - Slider [slider 80/100]"));
-        string shown = play.Show();
-        Assert.Contains("Health - TMP \"80/100\"", shown);
-        Assert.Contains("Mana - Slider [slider 30/50]", shown);
-        Assert.Contains("Mana - TMP \"30/50\"", shown);
+        // Health, mana and the stats come in three replies.
+        string[] bars = { "Health - Slider [slider 80/100]", "Health - TMP \"80/100\"", "Mana - Slider [slider 30/50]", "Mana - TMP \"30/50\"" };
+        Assert.True(play.Until(() => bars.All(play.Show().Contains)), play.Show());
         Slider bar = me.CharacterHealth.healthBar.GetComponent<Slider>(), mana = me.CharacterMana.manaBar.slider;
         Assert.Equal((80f, 100f, 30f, 50f), (bar.value, bar.maxValue, mana.value, mana.maxValue));
 
         play.Do("click Stats - Button");
-        shown = play.Show();
-        foreach (string stat in new[] { "Experience/Value - TMP \"40\"", "Total Experience/Value - TMP \"240\"", "Level/Value - TMP \"3\"", "Next Level/Value - TMP \"300\"", "Speed/Value - TMP \"2\"" })
-            Assert.Contains(stat, shown);
+        string[] stats = { "Experience/Value - TMP \"40\"", "Total Experience/Value - TMP \"240\"", "Level/Value - TMP \"3\"", "Next Level/Value - TMP \"300\"", "Speed/Value - TMP \"2\"" };
+        Assert.True(play.Until(() => stats.All(play.Show().Contains)), play.Show());
 
         // Another player's bars show its health, and it hears this one's.
         using var other = RawPlayer.Enter(play, "bruno@renredor.test", "bruno-12345", "C3");

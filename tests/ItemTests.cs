@@ -27,7 +27,9 @@ public class ItemTests
         using var play = new Play();
         EnterWorld(play);
         List<FloorItem> floor = play.Server.Part<SceneItemStatusHandler>().Floor;
-        Assert.True(play.Until(() => OnFloor().Count == floor.Count));
+        int world = play.Server.Settings.Items.World.Count;
+        // The floor items and the old item list come in two replies.
+        Assert.True(play.Until(() => OnFloor().Count == floor.Count && GameObject.Find("ItemContainer").transform.childCount == world));
         string screen = play.Show();
         foreach (FloorItem f in floor)
         {
@@ -43,7 +45,6 @@ public class ItemTests
 
         foreach (WorldItemSettings w in play.Server.Settings.Items.World)
             Assert.Contains("[ItemId at (" + At(SceneItemStatusHandler.Ground(play.Server, w.X, w.Z)) + ")]", screen);
-        Assert.Equal(play.Server.Settings.Items.World.Count, GameObject.Find("ItemContainer").transform.childCount);
 
         Assert.Contains("Inventory Slot 2 [button \"2\"]", screen);
         Assert.Contains("Inventory Slot 3 [button \"3\"]", screen);
@@ -200,7 +201,7 @@ public class ItemTests
         string boots = OnFloor("Leather Boots").First().GetComponent<ItemId>().GetItemId();
         other.Send(new Net_ItemPickUpRequest { itemId = boots, ActionType = ActionType.PickUpAndEquipItem, CurrentItemSlotIndex = -1, NewItemSlotIndex = -1 });
         Assert.True(play.Shows("Corvin picked up a Leather Boots.", Wait));
-        Assert.DoesNotContain(OnFloor(), i => i.GetComponent<ItemId>().GetItemId() == boots);
+        Assert.True(play.Until(() => OnFloor().All(i => i.GetComponent<ItemId>().GetItemId() != boots), Wait));
         other.Send(new Net_ItemPickUpRequest { ActionType = ActionType.DropEquipped, CurrentItemSlotIndex = (int)EquipmentSlot.Feet, NewItemSlotIndex = -1 });
         Assert.True(play.Shows("Corvin dropped a Leather Boots.", Wait));
         Assert.True(play.Until(() => OnFloor("Leather Boots").Any(i => Vector3.Distance(i.transform.position, GameObject.Find("Player C3").transform.position) < 1.5f), Wait));

@@ -48,7 +48,8 @@ public class PlayerTests
         Assert.InRange(me.transform.eulerAngles.y, 89.9f, 90.1f);
         Assert.True(watcher.Got<Net_OnAnimation>(a => a.Id == "C1" && a.AnimationType == "Walking"));
         Assert.True(watcher.Got<Net_OnRotation>(r => r.PlayerId == "C1" && Mathf.Abs(r.Rotation.Y - 90f) < 0.1f));
-        Assert.True(watcher.Got<Net_OnMovement>(m => m.PlayerId == "C1" && m.Position.X > start.x + 1.4f));
+        // The last position is sent up to 0.1 s after it, on its own channel: it may come after the Idle.
+        Assert.True(play.Until(() => watcher.Got<Net_OnMovement>(m => m.PlayerId == "C1" && m.Position.X > start.x + 1.4f), 5f));
         Assert.True(play.Until(() => Math.Abs(me.transform.position.x - Record(play, "C1").X) < 0.05f, 5f));
     }
 

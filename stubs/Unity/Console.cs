@@ -26,7 +26,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Reads commands from input on a background thread while the frames run; each command runs
-        /// between two frames and what it prints goes to output. Ends on quit or at the end of input.
+        /// between two frames and what it prints goes to output. Ends on quit or at the end of input,
+        /// destroying what is still alive as a quit in Unity does.
         /// </summary>
         public static void Run(TextReader input, TextWriter output)
         {
@@ -50,6 +51,7 @@ namespace UnityEngine
                 }
                 else if (Volatile.Read(ref ended) && lines.IsEmpty) Application.Quit();
             }
+            Host.DestroyAll();
         }
 
         /// <summary>Runs one command (between frames; `wait` runs the frames itself) and returns what it prints.</summary>

@@ -433,13 +433,19 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Ends a quit as Unity does: every object still alive is destroyed, its OnDisable and OnDestroy run.</summary>
+        public static void DestroyAll()
+        {
+            foreach (GameObject root in _active.Roots.Concat(SceneManager.DontDestroyScene.Roots).ToList()) DestroyNow(root);
+        }
+
         /// <summary>
         /// Forgets every object, scene and routine, so a test can start the game again in the same
         /// process. The project's own static state is the project's.
         /// </summary>
         public static void Reset()
         {
-            foreach (GameObject root in _active.Roots.Concat(SceneManager.DontDestroyScene.Roots).ToList()) DestroyNow(root);
+            DestroyAll();
             _toDestroy.Clear();
             _routines.Clear();
             _behaviours.Clear();
