@@ -294,7 +294,7 @@ namespace Renredor.Mundo
             var malla = new MallaDeTrozo();
             if (apuntarRectangulos) malla.RectangulosApuntados = new List<int[]>();
             var porGrupo = new Dictionary<int, MallaDeGrupo>();
-            int[][] aCaras = null;
+            long[][] aCaras = null;
 
             // Block ids at or above Caras.Length have no appearance and are skipped.
             int tipos = apariencia.Caras.Length;   // lo que no tiene apariencia pasa de largo
@@ -330,15 +330,14 @@ namespace Renredor.Mundo
                         if (clave > 0)
                         {
                             // Las lisas se apuntan en la rejilla de su cara y se juntan después.
-                            if (aCaras == null) aCaras = new int[6][];
+                            if (aCaras == null) aCaras = new long[6][];
                             // 16 planes of 16 × 16.
-                            if (aCaras[cara] == null) aCaras[cara] = new int[4096];
+                            if (aCaras[cara] == null) aCaras[cara] = new long[4096];
                             // The shift binds tighter than |, so the key sits in the low 20 bits
-                            // and the integer depth above it. For example, key 5 with depth 2.7
-                            // gives 5 | 2 << 20 = 2097157. The fraction is dropped here, while
-                            // copied faces keep it, and faces with different depths never merge.
-                            // The depth must stay under 2048 to fit in a positive int.
-                            aCaras[cara][IndiceEnCara(cara, d, b, c)] = clave | (int)profundidad << BitsDeClave;
+                            // and the depth's float bits above it, whole: a fractional depth is
+                            // kept, as copied faces keep it, and faces with different depths
+                            // never merge.
+                            aCaras[cara][IndiceEnCara(cara, d, b, c)] = (uint)clave | (long)BitConverter.SingleToInt32Bits(profundidad) << BitsDeClave;
                             malla.CarasLisas++;
                         }
                         else
@@ -411,7 +410,7 @@ namespace Renredor.Mundo
         /// Recorre cada plano de la rejilla fila a fila y junta las celdas con
         /// la misma clave en rectángulos.
         /// </summary>
-        static void JuntarLisas(int[] rejilla, int cara, AparienciaParaMallar apariencia,
+        static void JuntarLisas(long[] rejilla, int cara, AparienciaParaMallar apariencia,
             MallaDeTrozo malla, Dictionary<int, MallaDeGrupo> porGrupo)
         {
             for (int p = 0; p < 16; p++)
@@ -420,7 +419,7 @@ namespace Renredor.Mundo
                 for (int q = 0; q < 16; q++)
                     for (int r = 0; r < 16; r++)
                     {
-                        int clave = rejilla[base2 + r + 16 * q];
+                        long clave = rejilla[base2 + r + 16 * q];
                         if (clave == 0) continue;
                         int ancho = 1;
                         while (r + ancho < 16 && rejilla[base2 + r + ancho + 16 * q] == clave) ancho++;
@@ -430,9 +429,9 @@ namespace Renredor.Mundo
                             for (int r2 = r; r2 < r + ancho; r2++)
                                 rejilla[base2 + r2 + 16 * z] = 0;
                         // En los bits bajos va la clave de la cara; en los altos, el espesor del líquido.
-                        int tipo = clave & MascaraDeClave;
-                        // The arithmetic shift gives back the integer depth stored by Mallar.
-                        float profundidad = clave >> BitsDeClave;
+                        int tipo = (int)(clave & MascaraDeClave);
+                        // The shift gives back the depth's float bits stored by Mallar.
+                        float profundidad = BitConverter.Int32BitsToSingle((int)(clave >> BitsDeClave));
                         EmitirRectangulo(apariencia.CaraDeClave[tipo], cara, p, r, q, ancho, alto,
                             profundidad, GrupoDe(malla, porGrupo, apariencia.GrupoDeClave[tipo]));
                         malla.Rectangulos++;
@@ -441,7 +440,7 @@ namespace Renredor.Mundo
             }
         }
 
-        static bool FilaIgual(int[] rejilla, int baseDeCapa, int u, int ancho, int v, int clave)
+        static bool FilaIgual(long[] rejilla, int baseDeCapa, int u, int ancho, int v, long clave)
         {
             int fila = baseDeCapa + u + 16 * v;
             for (int i = 0; i < ancho; i++)
