@@ -24,7 +24,14 @@ public class ItemTests
     [Fact]
     public void Entering_shows_the_floor_items_the_old_item_list_and_the_old_inventory_panel()
     {
-        using var play = new Play();
+        // Besides the settings' items: arrows coded as a weapon, a backpack that is plain
+        // equipment, and a backpack of two slots.
+        using var play = new Play(adjust: s => s.Items.Floor.AddRange(new[]
+        {
+            new FloorItemSettings { Id = "Arrows3", Type = "EquipmentItem", ItemCode = "Weapon", Name = "Arrows", Icon = "ArrowsIcon", Slot = "Quiver", X = 8, Z = 4 },
+            new FloorItemSettings { Id = "Satchel1", Type = "EquipmentItem", ItemCode = "Container", Name = "Backpack", Icon = "BackpackIcon", Slot = "Backpack", X = 8, Z = -4 },
+            new FloorItemSettings { Id = "Pouch1", Type = "ContainerItem", ItemCode = "Container", Name = "Backpack", Icon = "BackpackIcon", Slot = "Backpack", Slots = 2, X = -8, Z = -4 },
+        }));
         EnterWorld(play);
         List<FloorItem> floor = play.Server.Part<SceneItemStatusHandler>().Floor;
         int world = play.Server.Settings.Items.World.Count;
@@ -46,11 +53,12 @@ public class ItemTests
         foreach (WorldItemSettings w in play.Server.Settings.Items.World)
             Assert.Contains("[ItemId at (" + At(SceneItemStatusHandler.Ground(play.Server, w.X, w.Z)) + ")]", screen);
 
-        Assert.Contains("Inventory Slot 2 [button \"2\"]", screen);
-        Assert.Contains("Inventory Slot 3 [button \"3\"]", screen);
+        // The panel's slots are made from their prefab as it starts, and show the list.
+        Assert.Contains("Inventory Slot(Clone)#2 [button \"2\"]", screen);
+        Assert.Contains("Inventory Slot(Clone)#3 [button \"3\"]", screen);
         Assert.Equal(new[] { "MapIcon", "RopeIcon", "TorchIcon", null },
-            Enumerable.Range(1, 4).Select(i => Icon(GameObject.Find("Inventory Slot " + i))).ToArray());
-        play.Do("click Inventory Slot 1");
+            GameObject.Find("Inventory Slots").transform.Cast<Transform>().Select(t => Icon(t.gameObject)).ToArray());
+        play.Do("click Inventory Slot(Clone)#1");
         Assert.Contains("\"Item actions\"", play.Show());
     }
 

@@ -83,8 +83,13 @@ public class LoginTests
         using var play = new Play();
         play.Login();
         Assert.Contains("Connecting...", play.Show());
+        // Editing while it connects wakes the button again; a second click logs in once.
+        play.Do("type Password ana-1234");
+        play.Do("type Password ana-12345");
+        play.Do("click Login - Button");
         Assert.True(play.Until(() => play.Scene == "01_Characters"));
         Assert.Equal("A1", NetworkClient.Instance.LocalPlayerId);
+        Assert.Single(Host.Log.ToList(), l => l.Contains("Connected to the server!"));
     }
 
     [Fact]

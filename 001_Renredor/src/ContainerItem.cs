@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using LiteNetLib.Utils;
 using UnityEngine;
 
@@ -14,7 +15,7 @@ public class ContainerItem : EquipmentItem
     public override bool Use()
     {
         Debug.Log("Why ContainerItem USE");
-        Debug.Log($"Opening Container with {SlotQuantity}... containerId {ID}, name {Name}, Item [0] Name{Items[0]?.Name}, Quantity: {Items[0]?.Quantity}.");
+        Debug.Log($"Opening Container with {SlotQuantity}... containerId {ID}, name {Name}, Item [0] Name{Items.FirstOrDefault()?.Name}, Quantity: {Items.FirstOrDefault()?.Quantity}.");
         Debug.Log($"Clic en ítem ID {ID}, creando contenedor con {SlotQuantity} slots or {Items.Length}.");
         ContainerManager.Instance.CreateContainerForItem(this, true);
         // Opens the container like Equip does, but reports false instead of true.
@@ -27,7 +28,7 @@ public class ContainerItem : EquipmentItem
         base.Equip();
         Debug.Log($"Opening Container with {SlotQuantity}... containerId {ID}, name {Name}.");
         Debug.Log($"Opening Container with {SlotQuantity}... containerId {ID}, name {Name}, ItemsLenght {Items.Length}.");
-        Debug.Log($"Opening Container with {SlotQuantity}... containerId {ID}, name {Name}, Item [0] Name{Items[0]?.Name}, Quantity: {Items[0]?.Quantity}.");
+        Debug.Log($"Opening Container with {SlotQuantity}... containerId {ID}, name {Name}, Item [0] Name{Items.FirstOrDefault()?.Name}, Quantity: {Items.FirstOrDefault()?.Quantity}.");
         Debug.Log($"Clic en ítem ID {ID}, creando contenedor con {SlotQuantity} slots or {Items.Length}.");
         ContainerManager.Instance.CreateContainerForItem(this, true);
 
@@ -48,16 +49,17 @@ public class ContainerItem : EquipmentItem
         base.Serialize(writer);
         // Backpack network data serialization.
         writer.Put(SlotQuantity);
-        // The length goes out as a ushort. Each non-null entry is then written as its type name
-        // followed by its own fields, so the reader can build the right subclass.
+        // The length goes out as a ushort. Each entry is then written as its type name followed
+        // by its own fields, so the reader can build the right subclass. An empty slot goes as an
+        // Item with an empty ID, which the reader leaves empty.
         writer.Put((ushort)Items.Length);
         
         for (var i = 0; i< Items.Length; i++)
         {
-            if (Items[i] == null) continue;
+            Item item = Items[i] ?? new Item { ID = "" };
                 
-            writer.Put(Items[i].GetType().Name);
-            Items[i].Serialize(writer);
+            writer.Put(item.GetType().Name);
+            item.Serialize(writer);
         }
     }
 

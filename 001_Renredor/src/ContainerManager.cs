@@ -294,7 +294,7 @@ public class ContainerManager : MonoBehaviour
                 // panel opened.
                 if (containerItem != null)
                 {
-                    Instance.CreateContainerForItem(containerItem);
+                    Instance.CreateContainerForItem((ContainerItem)equipmentItem);
                 }
                 break;
             case ActionType.PickUpAtOwnerContainer:
@@ -465,6 +465,12 @@ public class ContainerManager : MonoBehaviour
     {
         Debug.Log($"Equipando Item Container: {containerItemId}, slotIndex: {slotIndex}.");
         var containterSlot = containerSlots[containerItemId];
+        if (containterSlot[slotIndex] == null)
+        {
+            Debug.LogWarning($"No hay ítem en el slot {slotIndex} del contenedor {containerItemId}.");
+            Singleton<DebugManager>.Instance.ShowMessage("Cannot equip item. Slot is empty.");
+            return;
+        }
         EquipmentItem newEquipmentInInventory = null;
         int newEquipmentSlotIndex = -1;
         if (containterSlot[slotIndex] is EquipmentItem equipmentItem)
@@ -488,7 +494,7 @@ public class ContainerManager : MonoBehaviour
             Singleton<DebugManager>.Instance.ShowMessage(msg);
             return;
         }
-        if (!stacksTogether && Singleton<EquipmentManager>.Instance.currentEquipment[newEquipmentSlotIndex] != null && newEquipmentInInventory != null)
+        if (!stacksTogether && currentEquipment != null && newEquipmentInInventory != null)
         {
             string msg = $"You already have {Singleton<EquipmentManager>.Instance.currentEquipment[newEquipmentSlotIndex].Name} equipped. Unequip it first.";
             Debug.LogError(msg);
@@ -597,7 +603,17 @@ public class ContainerManager : MonoBehaviour
     {
         Debug.Log($"Unequiping Item Container: {containerItemId}, slotIndex: {slotIndex}.");
 
+        if (string.IsNullOrEmpty(containerItemId) || !containerSlots.ContainsKey(containerItemId))
+        {
+            Debug.LogWarning($"El contenedor con ID {containerItemId} no existe. No se puede desequipar el item.");
+            return;
+        }
         var containterSlot = containerSlots[containerItemId];
+        if (slotIndex < 0 || slotIndex >= containterSlot.Length || containterSlot[slotIndex] == null)
+        {
+            Debug.LogWarning($"No hay item que desequipar en el slot {slotIndex} del contenedor {containerItemId}.");
+            return;
+        }
         if (containterSlot[slotIndex].Unequip())
         {
             Debug.Log($"Item {containterSlot[slotIndex].Name}, quantity: {containterSlot[slotIndex]?.Quantity}, removido en slot {slotIndex} del contenedor {containerItemId}.");

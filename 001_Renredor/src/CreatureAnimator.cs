@@ -30,6 +30,7 @@ public class CreatureAnimator : MonoBehaviour
   
 
     public bool _isIdleSent;
+    private Coroutine _deathRoutine;
 
     private void Awake()
     {
@@ -58,6 +59,8 @@ public class CreatureAnimator : MonoBehaviour
     [ContextMenu("LogAnimatorVariables")]
     private void Update()
     {
+        // Without an Animator (Start has warned) there is nothing to copy.
+        if (_animator == null) return;
         boolIsIdle = _animator.GetBool("IsIdle");
         boolIsWalking = _animator.GetBool("IsWalking");
         triggerDeath = _animator.GetBool("Death");
@@ -178,7 +181,7 @@ public class CreatureAnimator : MonoBehaviour
         PlayDeathAnimation();
         // After the death clip has had 3 s to play, the animator is disabled so the last pose
         // stays.
-        StartCoroutine(ResetDeathAnimationx());
+        _deathRoutine = StartCoroutine(ResetDeathAnimationx());
     }
     private IEnumerator ResetDeathAnimationx()
     {
@@ -199,11 +202,12 @@ public class CreatureAnimator : MonoBehaviour
     }
     
     /// <summary>
-    /// Undoes the death sequence: clears any pending trigger, re-enables the animator and returns
-    /// to Idle.
+    /// Undoes the death sequence: stops the pending disable, clears any pending trigger,
+    /// re-enables the animator and returns to Idle.
     /// </summary>
     public void RestoreCharacter()
     {
+        if (_deathRoutine != null) StopCoroutine(_deathRoutine);
         ResetDeathAnimation();
         EnableAnimator();
         SetIdle(true);

@@ -344,13 +344,13 @@ public class EquipmentManager : Singleton<EquipmentManager>
         {
             oldItem = currentEquipment[slotIndex];
             Debug.LogError($"EquipmentManager Equip oldItem: {oldItem?.Name} vs newItem: {newItem?.Name}.");
-
-            // A direct cast throws if the backpack slot holds a non-container. An empty backpack
-            // slot sends a null container id.
-            ContainerItem containerItem = (ContainerItem)currentEquipment[(int)EquipmentSlot.Backpack];
-            PickUpAndAddToInventory(newItem.ID, newItem.ItemCode,  newItem.Quantity, slotIndex,
-                ActionType.Equip, -1, containerItem?.ID);
         }
+
+        // A direct cast throws if the backpack slot holds a non-container. An empty backpack
+        // slot sends a null container id.
+        ContainerItem containerItem = (ContainerItem)currentEquipment[(int)EquipmentSlot.Backpack];
+        PickUpAndAddToInventory(newItem.ID, newItem.ItemCode,  newItem.Quantity, slotIndex,
+            ActionType.Equip, -1, containerItem?.ID);
     }
     
     /// <summary>

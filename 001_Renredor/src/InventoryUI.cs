@@ -41,12 +41,12 @@ public class InventoryUI : MonoBehaviour
         // UpdateUI runs on every inventory change reported by Inventory.
         inventory.onItemChangedCallback += UpdateUI;
 
-        // Must run before UpdateUI, which loops over this array. Slots created later by Initialize
-        // are included only if container lies under itemsParent.
+        // Initialize runs first, so the slots it creates are included when container lies under
+        // itemsParent. Must run before UpdateUI, which loops over this array.
+        Initialize();
         slots = itemsParent.GetComponentsInChildren<InventorySlot>();
 
         UpdateUI();
-        Initialize();
     }
     #endregion
     #region Methods

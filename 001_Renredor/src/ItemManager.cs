@@ -111,7 +111,9 @@ public class ItemManager : MonoBehaviour
             if (!message.ItemList.Any(i => i.Id == itemName))
             {
                 Debug.Log("***Destroying item instance for item name: " + itemName);
-                Destroy(_itemInstances[itemName].gameObject);
+                // An instance already destroyed here has only its key left to remove.
+                if (_itemInstances[itemName] != null)
+                    Destroy(_itemInstances[itemName].gameObject);
                 itemNamesToRemove.Add(itemName);
             }
         }

@@ -85,6 +85,8 @@ public class NpcAnimator : MonoBehaviour
     [ContextMenu("LogAnimatorVariables")]
     private void Update()
     {
+        // Without an Animator (Start has warned) there is nothing to copy.
+        if (_animator == null) return;
         // Verificar y actualizar variables del Animator
         boolIsIdle = _animator.GetBool("IsIdle");
         boolIsWalking = _animator.GetBool("IsWalking");

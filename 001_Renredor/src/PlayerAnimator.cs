@@ -26,6 +26,7 @@ public class PlayerAnimator : MonoBehaviour
     private bool animationTypeSent;
     private float lastAnimationSentTime;
     private const float walkingResendInterval = 1.0f; // re-enviar Walking al menos cada 1s
+    private Coroutine _deathRoutine;
 
     void Awake()
     {
@@ -172,7 +173,8 @@ public class PlayerAnimator : MonoBehaviour
         // ReliableOrdered keeps animation changes arriving in the order they were sent.
         NetworkClient.Instance.SendServer(net_AnimationRequest, DeliveryMethod.ReliableOrdered);
 
-        // Actualizar control de spam
+        // Actualizar control de spam. Any other animation sent, Death too, lets the next Idle go.
+        _isIdleSent = animationType == AnimationType.Idle;
         lastAnimationTypeSent = animationType;
         animationTypeSent = true;
         lastAnimationSentTime = Time.time;
@@ -183,7 +185,7 @@ public class PlayerAnimator : MonoBehaviour
         SetIdle(false);
         _animator.SetBool("IsWalking", false);
         PlayDeathAnimation();
-        StartCoroutine(ResetDeathAnimationx());
+        _deathRoutine = StartCoroutine(ResetDeathAnimationx());
     }
 
     private IEnumerator ResetDeathAnimationx()
@@ -212,8 +214,9 @@ public class PlayerAnimator : MonoBehaviour
 
     public void RestoreCharacter()
     {
-        // Clears a pending Death trigger before the animator runs again, so it does not fire on
-        // restore.
+        // Stops the pending disable and clears a pending Death trigger before the animator runs
+        // again, so neither fires on restore.
+        if (_deathRoutine != null) StopCoroutine(_deathRoutine);
         ResetDeathAnimation();
         EnableAnimator();
         SetIdle(true);

@@ -57,7 +57,8 @@ public class Projectile : MonoBehaviour
 
         // A hit counts only when the collider sits two levels below the targeted creature's
         // object. Other overlaps are ignored.
-        Transform detectedTarget = other.gameObject?.transform.parent.gameObject?.transform.parent;
+        Transform detectedTarget = other.gameObject?.transform.parent?.gameObject?.transform.parent;
+        if (detectedTarget == null || creatureTarget == null) return;
         Debug.LogWarning($"OnTriggerEnter 111: {detectedTarget.gameObject} == {creatureTarget.gameObject}.");
         if (detectedTarget.gameObject == creatureTarget.gameObject)
         {

@@ -250,7 +250,7 @@ public class SceneItemManager : MonoBehaviour
 
                 weaponItem.Damage = (item.Item as WeaponItem)?.Damage ?? -1;
                 weaponItem.WeaponType = (item.Item as WeaponItem)?.WeaponType ?? default(WeaponType);
-                weaponItem.ProjectilePrefab = Resources.Load<Projectile>((item.Item as WeaponItem).ProjectilePrefab?.name); //Carga desde archivo procesado en la carpeta de builds
+                weaponItem.ProjectilePrefab = Resources.Load<Projectile>((item.Item as WeaponItem)?.ProjectilePrefab?.name); //Carga desde archivo procesado en la carpeta de builds
                 weaponItem.ManaRequired = (item.Item as WeaponItem)?.ManaRequired ?? -1;
                 weaponItem.Range = (item.Item as WeaponItem)?.Range ?? -1f;
 
@@ -314,15 +314,15 @@ public class SceneItemManager : MonoBehaviour
 
                 containerItem.SlotQuantity = (item.Item as ContainerItem)?.SlotQuantity ?? -1;
                 // When the server item has no slot array, an empty one sized to SlotQuantity is
-                // made.
-                containerItem.Items = (item.Item as ContainerItem)?.Items ?? new Item[containerItem.SlotQuantity];
+                // made (none when SlotQuantity is the -1 of a server item that is no container).
+                containerItem.Items = (item.Item as ContainerItem)?.Items ?? new Item[Mathf.Max(containerItem.SlotQuantity, 0)];
 
                 itemScripatbleObject = containerItem;
 
                 itemPrefab = FindPrefabInList(_sceneItemSwordsPrefabs, item.Item.ItemCode);
 
                 Debug.LogWarning($"containerItem Aft: {containerItem.ItemCode}, EquipmentSlot: {containerItem.EquipmentSlot}, ArmorModifier: {containerItem.ArmorModifier}, " +
-                                    $"DamageModifier: {containerItem.DamageModifier}, SlotQuiantity: {containerItem.SlotQuantity}, SlotItemsSize: {containerItem.Items.Length}, [2]: {containerItem?.Items[2]?.Name}.");
+                                    $"DamageModifier: {containerItem.DamageModifier}, SlotQuiantity: {containerItem.SlotQuantity}, SlotItemsSize: {containerItem.Items.Length}, [2]: {containerItem.Items.ElementAtOrDefault(2)?.Name}.");
 
                 for (int i = 0; i < containerItem.Items.Length; i++)
                 {
@@ -477,7 +477,10 @@ public class SceneItemManager : MonoBehaviour
             if (!message.ItemList.Any(i => i.Id == itemName))
             {
                 Debug.Log("***Destroying item instance for item name: " + itemName);
-                Destroy(_itemInstances[itemName].gameObject);
+                // An instance already destroyed (a stack picked up to the end) has only its key
+                // left to remove.
+                if (_itemInstances[itemName] != null)
+                    Destroy(_itemInstances[itemName].gameObject);
                 itemsToRemove.Add(itemName);
             }
         }
@@ -691,7 +694,7 @@ public class SceneItemManager : MonoBehaviour
             return;
         }
 
-        itemId.SetItemId(sceneItem.ItemId);
+        itemId.SetItemId(sceneItem.SceneItemId);
 
         _itemInstances[sceneItem.SceneItemId] = itemInstance;
     }

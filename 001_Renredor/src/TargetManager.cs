@@ -47,8 +47,10 @@ public class TargetManager : MonoBehaviour
                 currentTarget = hit.collider.gameObject;
                 Debug.LogWarning("CreatureTargeted: " + CreatureTargeted?.name + ". currentTarget: " + currentTarget.name + ".");
 
-                CreatureHealth targetHealth = CreatureTargeted.GetComponent<CreatureHealth>();
+                CreatureHealth targetHealth = CreatureTargeted?.GetComponent<CreatureHealth>();
                 Debug.LogWarning($"creatureHealth: {targetHealth?.CurrentHealth}. Death: {targetHealth?.Death}. CanBeHealed: {targetHealth?.CanBeHealed}");
+                // A collider with no creature (or no health) above it is not a target.
+                if (targetHealth == null) return;
 
                 if (targetHealth.CurrentHealth <= 0f || targetHealth.Death)
                 {

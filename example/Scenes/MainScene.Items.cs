@@ -51,7 +51,7 @@ namespace Renredor.Example
                 Slot(Ui.Object(name + " - Slot", equipmentPanel.transform), nameof(InventorySlot.Unequip));
             equipmentUi.itemsParent = equipmentPanel.transform;
 
-            // The old inventory panel: its slots placed in the panel, showing the items of its list.
+            // The old inventory panel: its four slots, made from their prefab when it starts, show the items of its list.
             GameObject inventoryPanel = Ui.Panel(r.Canvas.transform, "Inventory - Panel");
             // UIManager's inventory and set buttons open and close these two (open at start: their
             // managers gather the slots when they start).
@@ -59,10 +59,10 @@ namespace Renredor.Example
             Ui.Set(hud, "panelInventary", inventoryPanel);
             Ui.Set(hud, "panelSet", equipmentPanel);
             Transform inventorySlots = Ui.Object("Inventory Slots", inventoryPanel.transform).transform;
-            for (int i = 1; i <= 4; i++) Slot(Ui.Object("Inventory Slot " + i, inventorySlots), nameof(InventorySlot.ClickSlot));
             GameObject inventoryButtons = Ui.Panel(inventoryPanel.transform, "Inventory Buttons", false);
             Ui.Text(inventoryButtons.transform, "Inventory Buttons - TMP", "Item actions");
             var inventory = r.Managers.gameObject.AddComponent<Inventory>();
+            Ui.Set(inventory, "slotsNumber", 4);
             inventory.inventoryItems = new List<Item>
             {
                 OldInventoryItem("Map", "MapIcon", 1), OldInventoryItem("Rope", "RopeIcon", 2), OldInventoryItem("Torch", "TorchIcon", 3),
@@ -70,8 +70,7 @@ namespace Renredor.Example
             var inventoryUi = inventoryPanel.AddComponent<InventoryUI>();
             inventoryUi.itemsParent = inventorySlots;
             Ui.Set(inventoryUi, "panelInventoryButtons", inventoryButtons);
-            // Its slots are all placed above: with slotsNumber 0 Initialize adds none.
-            Ui.Set(inventoryUi, "inventorySlotPrefab", slot.GetComponent<InventorySlot>());
+            Ui.Set(inventoryUi, "inventorySlotPrefab", Host.Prefab("Inventory Slot", go => Slot(go, nameof(InventorySlot.ClickSlot))).GetComponent<InventorySlot>());
             Ui.Set(inventoryUi, "container", inventorySlots);
         }
 

@@ -389,7 +389,7 @@ namespace Renredor.Servidor.Handlers
             return quantity - left;
         }
 
-        /// <summary>The client's item for a stack; a container's empty slots go as items with an empty ID.</summary>
+        /// <summary>The client's item for a stack; a container's empty slots stay empty.</summary>
         public static Item Make(ItemStack stack)
         {
             ItemSettings d = stack.Item;
@@ -397,7 +397,7 @@ namespace Renredor.Servidor.Handlers
             {
                 nameof(ContainerItem) => new ContainerItem
                 {
-                    SlotQuantity = d.Slots, Items = stack.Contents.Select(i => i == null ? new Item { ID = "" } : Make(i)).ToArray(),
+                    SlotQuantity = d.Slots, Items = stack.Contents.Select(i => i == null ? null : Make(i)).ToArray(),
                 },
                 nameof(BootsItem) => new BootsItem { Speed = d.Speed },
                 // The projectile is named by its Resources path, as WeaponItem writes it.

@@ -37,6 +37,8 @@ namespace Renredor.Client.Login
         /// </summary>
         float connectTimeout = 10f;
         int minPasswordLength = 8;
+        /// <summary>The login routine running, so a second click stops it before starting again.</summary>
+        Coroutine _loginRoutine;
         private void Start()
         {
             // Agregar listeners a los eventos
@@ -132,8 +134,8 @@ namespace Renredor.Client.Login
             if (AreInputFieldsValid())
             {
                 AttemptLogin(_username, _password);
-                StopCoroutine(LoginRoutine());
-                StartCoroutine(LoginRoutine());
+                if (_loginRoutine != null) StopCoroutine(_loginRoutine);
+                _loginRoutine = StartCoroutine(LoginRoutine());
             }
         }
         private IEnumerator LoginRoutine()
